@@ -1,0 +1,37 @@
+using System.Windows;
+using VELDELIA.Infrastructure;
+using FABAstyles;
+using UserManagement;
+
+namespace CyteNor;
+
+public partial class AddUserWindow : VELDELIAWindow
+{
+	public AddUserViewModel ViewModel { get; set; }
+
+	public AddUserWindow(User user)
+	{
+		InitializeComponent();
+        ViewModel = new AddUserViewModel(user, NullCommandFactory.Instance);
+        ContentPresenterDataContext = ViewModel;
+	}
+	public User GetUser() => ViewModel.User; 
+
+	private async void Button_Click(object sender, RoutedEventArgs e)
+	{
+        // Nothing happens while any field is invalid, so the dialog stays open with no result set.
+        if (UserName.IsValid && Company.IsValid && Email.IsValid)
+        {
+            await ViewModel.AddUserToApi();
+            // Set only after the await returns; if AddUserToApi throws, the dialog stays open
+            // without a true result.
+            DialogResult = true;
+            Close();
+        }
+    }
+
+    private void Click_cancel(object sender, RoutedEventArgs e)
+    {
+        this.Close();
+    }
+}

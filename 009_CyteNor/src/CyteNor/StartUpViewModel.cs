@@ -1,0 +1,78 @@
+using VELDELIA.Infrastructure;
+using VELDELIA.MVVM;
+using UserManagement;
+using VersionHandling;
+
+
+
+namespace CyteNor;
+/// <summary>
+/// Builds display strings once from the given user; later changes to User do not refresh them.
+/// </summary>
+public class StartUpViewModel : BaseViewModel, IRegisterAsViewModel
+{
+    public UpdateStatus UpdateStatus => UpdateStatus.Current;
+
+    private User _user;
+    public User User
+    {
+        get { return _user; }
+        set { SetProperty(ref _user, value); }
+    }
+
+    private string _userDisplayUserName;
+    public string UserDisplayUserName
+    {
+        get { return _userDisplayUserName; }
+        set { SetProperty(ref _userDisplayUserName, value); }
+    }
+
+    private string _userDisplayCompany;
+    public string UserDisplayCompany
+    {
+        get { return _userDisplayCompany; }
+        set { SetProperty(ref _userDisplayCompany, value); }
+    }
+
+    private string _userDisplayLicenceExpiry;
+    public string UserDisplayLicenceExpiry
+    {
+        get { return _userDisplayLicenceExpiry; }
+        set { SetProperty(ref _userDisplayLicenceExpiry, value); }
+    }
+
+    private string _userDisplayPersonalMessage;
+    public string UserDisplayPersonalMessage
+    {
+        get { return _userDisplayPersonalMessage; }
+        set { SetProperty(ref _userDisplayPersonalMessage, value); }
+    }
+
+    private string _veldeliaVersion;
+    public string VELDELIAVersion
+    {
+        get { return _veldeliaVersion; }
+        set { SetProperty(ref _veldeliaVersion, value); }
+    }
+
+    private string _revitVersion;
+    public string RevitVersion
+    {
+        get { return _revitVersion; }
+        set { SetProperty(ref _revitVersion, value); }
+    }
+
+    public StartUpViewModel(User user, ICommandFactory commandFactory) : base(commandFactory)
+    {
+        User = user;
+        // Each label is prefixed text plus the user value, e.g. "Company: " plus the company name;
+        // a null value leaves just the prefix.
+        UserDisplayUserName = "Username: " + user.UserName;
+        UserDisplayCompany = "Company: " + user.Company;
+        UserDisplayLicenceExpiry = "License expires: " + user.LicenseExpiryDisplay;
+        UserDisplayPersonalMessage = user.PersonalMessage;
+        VELDELIAVersion = VersionInfo.Version;
+        // Fixed text, not read from the running host.
+        RevitVersion = "Revit 2025";
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+
+namespace TaskManagement;
+
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+public class VELDELIATaskManager : ITaskManager
+{
+    public event EventHandler<string>? StatusChanged;
+    public event EventHandler<TaskEventArgs>? ProgressChanged;
+    public event EventHandler? TaskCompleted;
+
+    private readonly List<ITask> _tasks = new();
+    private bool _isWorking = false;
+    private int _currentTaskIndex = -1;
+
+    public void AddTask(ITask task)
+    {
+        task.ProgressChanged += (s, e) =>
+        {
+            ProgressChanged?.Invoke(this, e);
+            StatusChanged?.Invoke(this, FormatProgressMessage(e));
+        };
+
+        // The next queued task starts only from this handler, so the queue moves on only when a
+        // task raises Completed.
+        task.Completed += async (s, e) =>
+        {
+            await ExecuteNextAsync();
+        };
+
+        _tasks.Add(task);
+    }
+
+    public void Start()
+    {
+        // A second Start while a run is active does nothing; _isWorking is cleared only after the
+        // last task.
+        if (_isWorking) return;
+
+        _isWorking = true;
+        _currentTaskIndex = -1;
+        // Not awaited, so Start returns at once.
+        _ = ExecuteNextAsync();
+    }
+
+    private async Task ExecuteNextAsync()
+    {
+        // Starting at -1, the first call runs task 0. With no tasks left, or none added, the final
+        // status and TaskCompleted are raised.
+        _currentTaskIndex++;
+
+        if (_currentTaskIndex < _tasks.Count)
+        {
+            await _tasks[_currentTaskIndex].ExecuteAsync();
+        }
+        else
+        {
+            _isWorking = false;
+            StatusChanged?.Invoke(this, "✅ All tasks completed.");
+            TaskCompleted?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    private string FormatProgressMessage(TaskEventArgs e)
+    {
+        // P0 shows 0.625 as about 63 %, formatted for the current culture.
+        return $"▶ {e.TaskName}: {e.CurrentOperationName} ({e.ProgressPercentage:P0})";
+    }
+}
