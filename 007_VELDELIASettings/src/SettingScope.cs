@@ -25,4 +25,9 @@ public enum SettingScope
     /// <c>%APPDATA%\VELDELIA\Settings\projects\{ProjectKey}.json</c>.
     /// </summary>
     UserProject,
+
+    // Other names the callers use for the same three stores.
+    Default = User, Global = User,
+    Persistent = Project, Document = Project,
+    UIState = UserProject, ViewModel = UserProject,
 }

@@ -34,7 +34,7 @@ public class VELDELIASettingAttribute : Attribute
     /// The attribute is looked up on the declared property only; a property marked but lacking a
     /// setter is walked as a container rather than stored.
     /// </summary>
-    public VELDELIASettingAttribute(SettingScope scope) { Scope = scope; }
+    public VELDELIASettingAttribute(SettingScope scope = SettingScope.User) { Scope = scope; }
 
     /// <summary>
     /// Scope decides which store receives the value and whether it needs a document; Project and

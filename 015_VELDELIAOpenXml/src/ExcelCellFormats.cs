@@ -31,6 +31,10 @@ namespace VELDELIA.OpenXml
         /// <summary>
         /// Uses font 4, the bold red font, with no border and no fill.
         /// </summary>
-        Normal_Bold_Red = 11
+        Normal_Bold_Red = 11,
+
+        // Names the callers use for the styles above.
+        Title = Header_Bold, Header = Header_Bold, Text = Normal, Subheader = Normal_Bold, Bold = Normal_Bold,
+        TableHeader = LightGrey_BorderAll_Bold, StatusNew = LightGreen_BorderAll_Bold, StatusRevised = Normal_Bold_Red
     }
 }

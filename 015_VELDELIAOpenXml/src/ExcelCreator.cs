@@ -19,7 +19,7 @@ namespace VELDELIA.OpenXml
         private const double CharWidthMultiplier = 1.15;
         private const double WidthPadding = 1.5;
 
-        public static void Create(string folderPath, string fileName, ExcelSheet sheet, bool makeFilterable = false)
+        public static void Create(string folderPath, string fileName, ExcelSheet sheet, bool makeFilterable = false, bool openAfterCreate = false)
         {
             Directory.CreateDirectory(folderPath);
 
@@ -87,6 +87,9 @@ namespace VELDELIA.OpenXml
                 sheets.AppendChild(xlSheet);
                 workbookPart.Workbook.Save();
             }
+
+            // Opening the file in its default program is best effort, as revealing a folder is.
+            if (openAfterCreate) try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true }); } catch { }
         }
 
         private static Cell BuildCell(string value, ExcelCellFormats format)
