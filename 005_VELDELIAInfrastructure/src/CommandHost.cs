@@ -102,7 +102,7 @@ namespace VELDELIA.Infrastructure
                 window.Closing += (s, e) =>
                     HandleClosing(viewModel, doc, settings: VELDELIABootstrapper.Get<ISettingsService>(), dispatcher, e);
                 // Remove from registry only on real Closed — not on the close-cancelled path
-                window.Closed += (_, _) => _openWindows.Remove(vmType);
+                window.Closed += (_, _) => { _openWindows.Remove(vmType); viewModel.NotifyClosed(); };
                 window.ContentPresenterDataContext = viewModel;
 
                 // Startup runs before Show, so the window appears with data already loaded; if it
@@ -140,7 +140,7 @@ namespace VELDELIA.Infrastructure
                         dispatcher.Dispatch(app => SafeSave(settings, doc, vm));
                         break;
 
-                    case SaveOnCloseBehavior.Ask:
+                    case SaveOnCloseBehavior.Prompt:
                         var result = MessageBox.Show(
                             "Save settings before closing?",
                             "FABAtool",

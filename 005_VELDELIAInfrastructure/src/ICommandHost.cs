@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using VELDELIA.IO;
 using VELDELIA.MVVM;
-using VELDELIA.MVVM.Views;
 using System.Threading.Tasks;
 
 namespace VELDELIA.Infrastructure

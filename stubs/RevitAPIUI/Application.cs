@@ -29,7 +29,7 @@ namespace Autodesk.Revit.UI
 
     public partial class UIApplication
     {
-        public UIApplication(ApplicationServices.Application application) { Application = application; }
+        public UIApplication(ApplicationServices.Application application) { Application = application; Current = this; }
 
         public ApplicationServices.Application Application { get; }
         public UIDocument ActiveUIDocument { get; set; }
