@@ -307,7 +307,7 @@ namespace VELDELIA.RevitServices
         };
 
         // Drawing-list table columns: header text and the sheet value shown beneath it.
-        private static readonly (string header, Func<VELDELIARevitSheet, string> value)[] _drawingListColumns = new[]
+        private static readonly (string header, Func<VELDELIARevitSheet, string> value)[] _drawingListColumns = new (string, Func<VELDELIARevitSheet, string>)[]
         {
             ("Sheet Number", (VELDELIARevitSheet s) => s.SheetNumber),
             ("Sheet Name",   (VELDELIARevitSheet s) => s.SheetName),

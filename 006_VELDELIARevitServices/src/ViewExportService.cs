@@ -95,7 +95,7 @@ namespace VELDELIA.RevitServices
             // A type parameter of Yes/No type, bound to the Views category; each drawing list is
             // one such flag.
             return SharedParameterHelper.Create(uiApp, doc, listName, new List<Category> { viewsCat },
-                isInstance: false,
+                isType: false,
                 dataType: SpecTypeId.Boolean.YesNo);
         }
 

@@ -6,11 +6,21 @@ namespace Autodesk.Revit.DB
     {
         INVALID = -1,
         OST_ProjectInformation = -2003101,
+        OST_Lines = -2000051,
+        OST_Areas = -2900001, OST_Casework = -2900002, OST_Ceilings = -2900003, OST_Columns = -2900004,
+        OST_DoorTags = -2900005, OST_Doors = -2900006, OST_Floors = -2900007, OST_Furniture = -2900008,
+        OST_GenericModel = -2900009, OST_Levels = -2900010, OST_Roofs = -2900011, OST_Sheets = -2900012,
+        OST_StructuralColumns = -2900013, OST_StructuralFraming = -2900014, OST_TitleBlocks = -2900015,
+        OST_Views = -2900016, OST_VolumeOfInterest = -2900017, OST_Walls = -2900018, OST_WindowTags = -2900019,
+        OST_Windows = -2900020, OST_Schedules = -2900021,
     }
 
     public enum BuiltInParameter
     {
         INVALID = -1,
+        SHEET_NUMBER = -1900001, SHEET_ISSUE_DATE = -1900002, SHEET_SCALE = -1900003,
+        SHEET_CURRENT_REVISION = -1900004, SHEET_CURRENT_REVISION_DATE = -1900005, VIEW_SCALE = -1900006,
+        VIEWER_ANNOTATION_CROP_ACTIVE = -1900007, VIEWER_CROP_REGION_VISIBLE = -1900008,
     }
 
     public class Category

@@ -74,7 +74,11 @@ namespace Autodesk.Revit.DB
                 throw new Exceptions.InvalidOperationException("The document is read-only.");
         }
 
-        internal void CommitJournal() => _undo.Clear();
+        internal void CommitJournal()
+        {
+            OpenGroup?.Journal.AddRange(_undo);
+            _undo.Clear();
+        }
 
         internal void RollBackJournal()
         {

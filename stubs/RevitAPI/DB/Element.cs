@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>The element's own parameters; subclasses and bindings add theirs.</summary>
-        protected virtual IEnumerable<Parameter> GetAllParameters() => _parameters;
+        protected virtual IEnumerable<Parameter> GetAllParameters() => _parameters.Concat(GetBoundParameters());
 
         /// <summary>Stand-in only: elements deleted together with <paramref name="other"/> answer true.</summary>
         internal virtual bool DependsOn(Element other) => false;
@@ -117,7 +117,7 @@ namespace Autodesk.Revit.DB
 
     public class ProjectInfo : Element
     {
-        public ProjectInfo(Document document) : base(document) { }
+        public ProjectInfo(Document document) : base(document) { Category = Category.Of(BuiltInCategory.OST_ProjectInformation); }
     }
 
     public class ParameterSet : IEnumerable<Parameter>
