@@ -53,8 +53,8 @@ internal class PatternSegment
         LengthY = Math.Round(max.Y - min.Y, 9);
         DistanceBetweenPoints = Math.Round(Math.Sqrt(
             (max.X - min.X) * (max.X - min.X) + (max.Y - min.Y) * (max.Y - min.Y)), 9);
-        // Atan2 of the rounded deltas; since Min has the lower Y, angles fall in 0..180 degrees,
-        // or exactly 0 for flat lines.
+        // Atan2 of the rounded deltas; since Min has the lower X, angles fall in -90..90 degrees,
+        // or exactly 90 for vertical lines.
         InputAngleRadians = Math.Round(Math.Atan2(LengthY, LengthX), 9);
     }
 
@@ -210,9 +210,9 @@ public class PatternService : IPatternService, IRegisterAsService
                     new PatternPoint(ep1.X, ep1.Y, ep1.Z)
                 };
 
-                // Ordering by Y then X makes Min the lower end, so each segment's direction points
-                // upward or rightward and the angle stays in one half-plane.
-                var sorted = endPointsTmp.OrderBy(p => p.Y).ThenBy(p => p.X).ToList();
+                // Ordering by X then Y makes Min the left end, so the angle lies in -90..90 degrees
+                // and only near-vertical lines come close to +-90.
+                var sorted = endPointsTmp.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
                 var seg = new PatternSegment(sorted[0], sorted[1]);
                 seg.Linestyle = ResolveLinestyle(lineStyleName);
                 segments.Add(seg);
@@ -340,7 +340,7 @@ public class PatternService : IPatternService, IRegisterAsService
                 segment.YPosition = 1;
                 segment.Partner = boundary;
             }
-            else if (angle > ThresholdRadianInverted)
+            else if (Math.Abs(angle) > ThresholdRadianInverted)
             {
                 // Vertical (near 90 degrees)
                 segment.InputAngleRadians = Degrees90InRadians;
@@ -378,8 +378,7 @@ public class PatternService : IPatternService, IRegisterAsService
 
                 segment.YPosition = nearest.YPosition;
                 segment.XPosition = nearest.XPosition;
-                // The sign check keeps a negative angle negative, though the sorted endpoints
-                // never produce one.
+                // The sign check keeps the angle of a falling ("\" shaped) line negative.
                 segment.InputAngleRadians = angle < 0 ? -nearest.AngleRadians : nearest.AngleRadians;
                 segment.Partner = nearest;
             }
@@ -463,7 +462,7 @@ public class PatternService : IPatternService, IRegisterAsService
                 // tile, e.g. a 0.5 line in a 2 tile gives pens 0.5, -1.5.
                 pens.Add(new PatternPen(-(boundary.LengthX - drawnPart)));
             }
-            else if (angleRad > ThresholdRadianInverted)
+            else if (Math.Abs(angleRad) > ThresholdRadianInverted)
             {
                 // Vertical
                 offset = boundary.LengthX;

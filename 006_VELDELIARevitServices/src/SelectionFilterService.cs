@@ -181,6 +181,6 @@ public class RuntimeParameterRule
     /// one parameter is checked.
     /// </summary>
     public string                 ParameterName { get; set; } = "";
-    public ParameterMatchOperator Operator      { get; set; }
+    public ParameterMatchOperator Operator      { get; set; } = ParameterMatchOperator.Contains;
     public string                 Value         { get; set; } = "";
 }

@@ -10,7 +10,7 @@ public static class SharedParameterHelper
 {
     private const string DefinitionGroupName = "FABAtools";
 
-    private const string TemporaryFilePath = @"C:\FABAtool\FABAtool.txt";
+    private static readonly string TemporaryFilePath = Path.Combine(Path.GetTempPath(), "FABAtool", "FABAtool.txt");
 
     /// <summary>
     ///     Checks whether a shared parameter with the given name is already bound to the specified category.

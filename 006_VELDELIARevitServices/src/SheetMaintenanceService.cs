@@ -416,9 +416,9 @@ public partial class SheetMaintenanceService : ISheetMaintenanceService, IRegist
         }
         else
         {
-            // An integer read from the SHEET_SCALE parameter; if it is 0 the sheet's text is kept
-            // as it is.
-            int revitScaleParam = sheet.get_Parameter(BuiltInParameter.SHEET_SCALE)?.AsInteger() ?? 0;
+            // The scale number in the SHEET_SCALE text ("1 : 50" gives 50); if there is none the
+            // sheet's text is kept as it is.
+            int.TryParse(_whitespaceRegex.Replace(initialScale, "").Replace("1:", ""), out var revitScaleParam);
             scaleString = revitScaleParam > 0 ? $"1:{revitScaleParam}" : initialScale;
             if (revitScaleParam > 0)
             {

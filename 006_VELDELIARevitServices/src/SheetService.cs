@@ -355,7 +355,7 @@ namespace VELDELIA.RevitServices
                     IsReadOnly = param.IsReadOnly,
                     DefinitionId = (int?)(def as InternalDefinition)?.Id.Value,
                     Formula = "",
-                    BuiltInId = param.Id is { } pid && Enum.IsDefined(typeof(BuiltInParameter), pid.Value)
+                    BuiltInId = param.Id is { } pid && Enum.IsDefined(typeof(BuiltInParameter), (int)pid.Value)
                         ? ((BuiltInParameter)pid.Value).ToString()
                         : "",
                     Value = GetParameterValue(param)

@@ -60,8 +60,11 @@ namespace VELDELIA.RevitServices
 
             try
             {
-                // Revit parsing comes first because it understands unit suffixes such as "mm".
-                if (UnitFormatUtils.TryParse(doc.GetUnits(), spec, input, out var v))
+                // Revit parsing comes first because it understands unit suffixes such as "mm"; a bare
+                // number is read in the display unit, the one Format shows.
+                var parsing = new ValueParsingOptions();
+                parsing.SetFormatOptions(new UtilFormatOptions(ResolveDisplayUnit(doc, spec)));
+                if (UnitFormatUtils.TryParse(doc.GetUnits(), spec, input, parsing, out var v))
                 {
                     internalValue = v;
                     return true;

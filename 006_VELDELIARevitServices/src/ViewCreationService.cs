@@ -165,7 +165,7 @@ namespace VELDELIA.RevitServices
                     tx.Start();
 
                     // One view and one sheet per level × scope box pair, levels in the outer loop.
-                    // The sheet name and number depend only on the level.
+                    // The view and sheet names carry both the level and the scope box name.
                     foreach (var level in levels)
                     foreach (var scopeBox in scopeBoxes)
                     {
@@ -174,12 +174,12 @@ namespace VELDELIA.RevitServices
                         try
                         {
                             // A level named "Plan 3" gives "3", and any other name is used whole.
-                            // So level "Plan 2" with prefix "A" names both view and sheet
-                            // "A-Plan-02".
+                            // So level "Plan 2", prefix "A", midfix "-" and scope box "North" name
+                            // both view and sheet "A-Plan-02-North".
                             string levelNumber = level.Name.StartsWith("Plan ")
                                 ? level.Name.Substring("Plan ".Length)
                                 : level.Name;
-                            string baseName = settings.SheetNamePrefix + "-Plan-0" + levelNumber;
+                            string baseName = settings.SheetNamePrefix + "-Plan-0" + levelNumber + settings.SheetNameMidfix + scopeBox.Name;
 
                             // Create view
                             ViewPlan newView;
@@ -240,9 +240,9 @@ namespace VELDELIA.RevitServices
                             // Create sheet
                             var newSheet = ViewSheet.Create(doc, titleblockId);
                             newSheet.Name        = baseName;
-                            // With prefix "A", level "Plan 2" and midfix "X", the sheet number is
-                            // "A-02-X". The "-0" is always inserted, so "Plan 12" gives "A-012-X".
-                            newSheet.SheetNumber = $"{settings.SheetNumberPrefix}-0{levelNumber}-{settings.SheetNumberMidfix}";
+                            // With prefix "A", level "Plan 2", midfix "X" and scope box "N", the sheet
+                            // number is "A-02-XN". The "-0" is always inserted, so "Plan 12" gives "A-012-XN".
+                            newSheet.SheetNumber = $"{settings.SheetNumberPrefix}-0{levelNumber}-{settings.SheetNumberMidfix}{scopeBox.Name}";
                             result.SheetsCreated++;
 
                             // Center viewport on sheet

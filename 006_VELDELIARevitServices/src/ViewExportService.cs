@@ -92,8 +92,8 @@ namespace VELDELIA.RevitServices
             // is not recreated.
             if (SharedParameterHelper.Exists(doc, listName, viewsCat)) return true;
 
-            // A type parameter of Yes/No type, bound to the Views category; each drawing list is
-            // one such flag.
+            // An instance parameter of Yes/No type, bound to the Views category; each drawing list
+            // is one such flag.
             return SharedParameterHelper.Create(uiApp, doc, listName, new List<Category> { viewsCat },
                 isType: false,
                 dataType: SpecTypeId.Boolean.YesNo);
@@ -149,7 +149,7 @@ namespace VELDELIA.RevitServices
                     IsReadOnly    = param.IsReadOnly,
                     DefinitionId  = (int?)(def as InternalDefinition)?.Id.Value,
                     Formula       = "",
-                    BuiltInId     = param.Id is ElementId bpId && System.Enum.IsDefined(typeof(BuiltInParameter), bpId.Value)
+                    BuiltInId     = param.Id is ElementId bpId && System.Enum.IsDefined(typeof(BuiltInParameter), (int)bpId.Value)
                         ? ((BuiltInParameter)bpId.Value).ToString() : "",
                     Value         = ReadValue(param),
                 };
