@@ -1,0 +1,50 @@
+using Autodesk.Revit.DB;
+using VELDELIA.IO;
+using VELDELIA.RevitServices;
+using Xunit;
+
+namespace FABAtool.Tests;
+
+/// <summary>The DWG and drawing-list paths; the PDF paths report failures in a WPF message box, which cannot run here.</summary>
+public class PrintServiceTests
+{
+    private readonly Document _doc = new("Tower");
+    private readonly SheetExportOptions _options = new() { ExportAsPdf = false, ExportAsDwg = true, NamingTemplate = "{Number} - {Name}" };
+
+    private static string[] Files(string folder) => Directory.GetFiles(folder).Select(Path.GetFileName).Order().ToArray();
+
+    [Fact]
+    public async Task SheetsExportToDwgNamedByTheTemplateWithADrawingList()
+    {
+        _doc.ProjectInformation.Name = "Tower Block";
+        new ViewSheet(_doc, "A102", "Section").AddParameter(new Parameter(BuiltInParameter.SHEET_ISSUE_DATE, "Sheet Issue Date", StorageType.String, "2024-03-01"));
+        new ViewSheet(_doc, "A101", "Plan");
+        var sheets = await new SheetService().GetAllSheetsWithYesNoAsync(_doc);
+        _options.ExportAsDrawingList = true;
+        var info = new DrawingListRevisionInfo { Revision = "B", RevisionDate = "2024-01-01" };
+
+        var folder = new PrintService(new FileSystemService()).PrintSheets(_doc, sheets, TestEnvironment.NewFolder(), _options, "Issue", info);
+
+        Assert.EndsWith(" Issue 001", folder);
+        Assert.Equal(new[] { "A101 - Plan.dwg", "A102 - Section.dwg", "DrawingList_Issue_Tower.xlsx" }, Files(folder));
+        var (rows, _) = RevitDocuments.ReadXlsx(Path.Combine(folder, "DrawingList_Issue_Tower.xlsx"));
+        Assert.Equal(new[] { "Issue", "Project: Tower Block" }, rows.Take(2).Select(r => r[0]));
+        Assert.Equal(new[] { "Sheet Number", "A101", "A102" }, rows.Skip(4).Select(r => r[0]));
+        Assert.Equal("Rev.: B", rows[2][1]);
+    }
+
+    [Fact]
+    public async Task ViewsExportToDwgNamedByTheTemplate()
+    {
+        new View(_doc, ViewType.FloorPlan) { Name = "Level 1" };
+        new View(_doc, ViewType.Section) { Name = "Section A" };
+        new View(_doc, ViewType.FloorPlan) { Name = "Template", IsTemplate = true };
+        var views = await new ViewExportService().GetAllViewsWithYesNoAsync(_doc);
+        _options.NamingTemplate = "{Type} - {Name}";
+
+        var folder = new PrintViewService(new FileSystemService()).PrintViews(_doc, views, TestEnvironment.NewFolder(), _options);
+
+        Assert.EndsWith(" Views 001", folder);
+        Assert.Equal(new[] { "FloorPlan - Level 1.dwg", "Section - Section A.dwg" }, Files(folder));
+    }
+}
