@@ -32,7 +32,6 @@ namespace Autodesk.Revit.DB
         }
 
         public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
-        public TransactionStatus Commit() => End(TransactionStatus.Committed);
 
         public TransactionStatus RollBack()
         {

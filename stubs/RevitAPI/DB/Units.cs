@@ -1,5 +1,5 @@
 // Revit stand-in (RevitAPI): units. Lengths are kept in feet and areas in square feet internally; the
-// document shows lengths in millimetres and areas in square metres unless set otherwise. Ids are the stand-in's own.
+// document shows lengths in millimetres unless set otherwise. Ids are the stand-in's own.
 using System.Globalization;
 using System.Text.RegularExpressions;
 
@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
     public static partial class SpecTypeId
     {
         public static ForgeTypeId Length { get; } = new ForgeTypeId("stand-in.spec:length");
-        public static ForgeTypeId Area { get; } = new ForgeTypeId("stand-in.spec:area");
     }
 
     public static class UnitTypeId
@@ -20,7 +19,6 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Inches { get; } = new ForgeTypeId("stand-in.unit:inches");
         public static ForgeTypeId FeetFractionalInches { get; } = new ForgeTypeId("stand-in.unit:feetFractionalInches");
         public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("stand-in.unit:squareMeters");
-        public static ForgeTypeId SquareFeet { get; } = new ForgeTypeId("stand-in.unit:squareFeet");
     }
 
     public static class UnitUtils
@@ -30,7 +28,7 @@ namespace Autodesk.Revit.DB
         {
             [UnitTypeId.Millimeters] = 304.8, [UnitTypeId.Centimeters] = 30.48, [UnitTypeId.Meters] = 0.3048,
             [UnitTypeId.Feet] = 1, [UnitTypeId.FeetFractionalInches] = 1, [UnitTypeId.Inches] = 12,
-            [UnitTypeId.SquareMeters] = 0.09290304, [UnitTypeId.SquareFeet] = 1,
+            [UnitTypeId.SquareMeters] = 0.09290304,
         };
 
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
@@ -46,7 +44,6 @@ namespace Autodesk.Revit.DB
         public FormatOptions() { }
         public FormatOptions(ForgeTypeId unitTypeId) { _unit = unitTypeId; }
         public ForgeTypeId GetUnitTypeId() => _unit;
-        public void SetUnitTypeId(ForgeTypeId unitTypeId) => _unit = unitTypeId;
     }
 
     public class FormatValueOptions
@@ -68,7 +65,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<ForgeTypeId, FormatOptions> _options = new()
         {
             [SpecTypeId.Length] = new FormatOptions(UnitTypeId.Millimeters),
-            [SpecTypeId.Area] = new FormatOptions(UnitTypeId.SquareMeters),
         };
 
         public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) =>

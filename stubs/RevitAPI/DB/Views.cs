@@ -55,17 +55,14 @@ namespace Autodesk.Revit.DB
 
     public class ViewPlan : View
     {
-        /// <summary>Stand-in only: a plan of <paramref name="levelId"/> with the parameters a new plan has.</summary>
-        public ViewPlan(Document document, ViewType viewType, ElementId levelId) : base(document, viewType)
+        /// <summary>Stand-in only: a plan with the parameters a new plan has.</summary>
+        public ViewPlan(Document document, ViewType viewType) : base(document, viewType)
         {
-            GenLevelId = levelId;
             AddParameter(new Parameter(BuiltInParameter.VIEW_SCALE, "View Scale", StorageType.Integer, 100));
             AddParameter(new Parameter("Scope Box", StorageType.ElementId, ElementId.InvalidElementId));
             AddParameter(new Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, "Annotation Crop", StorageType.Integer, 0, SpecTypeId.Boolean.YesNo));
             AddParameter(new Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE, "Crop Region Visible", StorageType.Integer, 1, SpecTypeId.Boolean.YesNo));
         }
-
-        public ElementId GenLevelId { get; }
 
         public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
         {
@@ -98,7 +95,7 @@ namespace Autodesk.Revit.DB
         {
             document.RequireTransaction();
             var level = document.GetElement(levelId) ?? throw new Exceptions.ArgumentException("The level does not exist.");
-            var plan = new ViewPlan(document, viewType, levelId);
+            var plan = new ViewPlan(document, viewType);
             var name = level.Name;
             for (int i = 1; document.Elements.OfType<View>().Any(v => v != plan && v is not ViewSheet && v.Name == name); i++)
                 name = $"{level.Name} ({i})";
