@@ -34,7 +34,7 @@ namespace Command_CreatePattern
 
         public ICommand CreatePatternCommand { get; private set; }
 
-        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.WindowLocation | SaveOnCloseBehavior.OtherSettings;
+        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.Silent;
 
         /// <summary>
         /// Stored per document, so each project keeps its own name and precision.

@@ -18,5 +18,7 @@ namespace Command_CreatePattern
         {
             InitializeComponent();
         }
+
+        private void Exit_Click(object sender, RoutedEventArgs e) => Close();
     }
 }
