@@ -58,7 +58,7 @@ namespace Command_TypeParameters
 
         public ICommand RefreshSelectionCommand { get; private set; }
 
-        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.Never;
+        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.None;
 
         public TypeParametersViewModel(
             ITypeParameterService typeService,
@@ -110,6 +110,7 @@ namespace Command_TypeParameters
         {
             try
             {
+                SetExecutionContext(UIApplication, e.NewDocument);
                 // Rebinds writes to the new document; the old presenter would target the previous
                 // one.
                 var writeCmd = Commands.Create<(long id, string name, object val)>(
