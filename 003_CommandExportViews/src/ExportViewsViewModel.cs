@@ -42,7 +42,7 @@ namespace Command_ExportViews
             private set => SetProperty(ref _exportStatus, value);
         }
 
-        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.PreserveAll;
+        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.Silent;
 
         public ICommand ExportCommand { get; private set; } = null!;
         public ICommand CreateListCommand { get; private set; } = null!;
@@ -137,6 +137,8 @@ namespace Command_ExportViews
         {
             try
             {
+                // Row writes, list changes and the export act on the document the rows come from.
+                SetExecutionContext(UIApplication, e.NewDocument);
                 // This blocks synchronously on the async load, since the event handler cannot be
                 // awaited.
                 var views = _viewService.GetAllViewsWithYesNoAsync(e.NewDocument).GetAwaiter().GetResult();
