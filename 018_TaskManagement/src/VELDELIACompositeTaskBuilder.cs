@@ -126,7 +126,7 @@ namespace TaskManagement
         /// <summary>
         /// ITask implementation wrapping a single weighted step.
         /// </summary>
-        private class VELDELIAWeightedInlineTask : ITask
+        private class VELDELIAWeightedInlineTask : IWeightedTask
         {
             private readonly Func<Task> _action;
             private bool _hasRun;
@@ -135,7 +135,7 @@ namespace TaskManagement
             public string Name { get; }
             public string CurrentOperationName => Name;
             public double ProgressPercentage => _hasRun ? 1.0 : 0.0;
-            public int Weight { get; }
+            public double Weight { get; }
 
             public event EventHandler<TaskEventArgs> ProgressChanged;
             public event EventHandler<TaskEventArgs> Completed;

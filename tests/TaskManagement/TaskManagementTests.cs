@@ -1,0 +1,47 @@
+using TaskManagement;
+using Xunit;
+
+namespace FABAtool.Tests;
+
+public class TaskManagementTests
+{
+    [Fact]
+    public async Task Manager_RunsQueuedTasksInOrder_ReportingStatusProgressAndCompletion()
+    {
+        var ran = new List<string>();
+        var progress = new List<double>();
+        var status = new List<string>();
+        var done = new TaskCompletionSource();
+        var manager = new VELDELIATaskManager();
+        manager.ProgressChanged += (_, e) => progress.Add(e.ProgressPercentage);
+        manager.StatusChanged += (_, s) => status.Add(s);
+        manager.TaskCompleted += (_, _) => done.SetResult();
+
+        manager.AddTask(new VELDELIAInlineTaskGroup("Export")
+            .Add("Sheets", async () => { await Task.Yield(); ran.Add("Sheets"); })
+            .Add("Views", () => { ran.Add("Views"); return Task.CompletedTask; }, 300));
+        manager.AddTask(new VELDELIACompositeTaskBuilder("Report").AddStep("Excel", () => ran.Add("Excel")).Build());
+        manager.Start();
+        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(new[] { "Sheets", "Views", "Excel" }, ran);
+        Assert.Equal(new[] { 0, 0.25, 0.25, 1, 0, 1 }, progress);
+        Assert.StartsWith("▶ Export: Sheets", status[0]);
+        Assert.Equal("✅ All tasks completed.", status[^1]);
+    }
+
+    [Fact]
+    public async Task CompositeBuilder_WeightsSteps()
+    {
+        var progress = new List<double>();
+        var task = new VELDELIACompositeTaskBuilder("Composite")
+            .AddStep("First", () => { }).WithWeight(100)
+            .AddStep("Second", () => { }).WithWeight(300)
+            .Build();
+        task.ProgressChanged += (_, e) => progress.Add(e.ProgressPercentage);
+
+        await task.ExecuteAsync();
+
+        Assert.Equal(new[] { 0, 0.25, 0.25, 1 }, progress);
+    }
+}
