@@ -17,7 +17,7 @@ namespace Command_FlipState
         /// <summary>
         /// Settings are saved whenever the window closes, whether or not a run happened.
         /// </summary>
-        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.Always;
+        public override SaveOnCloseBehavior SaveOnClose => SaveOnCloseBehavior.Silent;
 
         public FlipStateSettings Settings { get; } = new();
 
