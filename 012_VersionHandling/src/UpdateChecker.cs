@@ -49,7 +49,7 @@ namespace VersionHandling
                     // HttpClient only accepts a Timeout change before its first request, so this
                     // must stay ahead of GetStringAsync.
                     client.Timeout = TimeSpan.FromSeconds(10);
-                    string response = await client.GetStringAsync(versionUrl);
+                    string response = await client.GetStringAsync(Environment.GetEnvironmentVariable("FABATOOL_UPDATE_URL") ?? versionUrl);
                     VersionInfoResponse? responseObject = JsonConvert.DeserializeObject<VersionInfoResponse>(response);
 
                     // A body of "null" deserializes to null, and a manifest without latest_version
