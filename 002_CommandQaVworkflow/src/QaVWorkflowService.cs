@@ -466,9 +466,7 @@ namespace Command_QaV_workflow
                 {
                     // Only a failure of the cleanup transaction is shown to the user, while a
                     // failure in the set pass is silent.
-                    System.Windows.MessageBox.Show(
-                            $"{ex.GetType().Name}\n\n{ex.Message}",
-                            "Transaction failed");
+                    ShowTransactionFailed(ex);
                 }
             }
 
@@ -702,6 +700,16 @@ namespace Command_QaV_workflow
         }
 
         // --- Helpers ---
+        /// <summary>
+        /// The message box stands apart, so the transfer itself names no WPF type.
+        /// </summary>
+        private static void ShowTransactionFailed(Exception ex)
+        {
+            System.Windows.MessageBox.Show(
+                    $"{ex.GetType().Name}\n\n{ex.Message}",
+                    "Transaction failed");
+        }
+
         private static Solid GetFirstSolid(Element element, Options options)
         {
             GeometryElement geomElem = element.get_Geometry(options);

@@ -13,6 +13,9 @@ namespace Autodesk.Revit.DB
         OST_StructuralColumns = -2900013, OST_StructuralFraming = -2900014, OST_TitleBlocks = -2900015,
         OST_Views = -2900016, OST_VolumeOfInterest = -2900017, OST_Walls = -2900018, OST_WindowTags = -2900019,
         OST_Windows = -2900020, OST_Schedules = -2900021,
+        OST_Planting = -2900022, OST_LightingFixtures = -2900023, OST_Parking = -2900024, OST_SpecialityEquipment = -2900025,
+        OST_DesignOptionSets = -2900026, OST_DesignOptions = -2900027, OST_Rooms = -2900028, OST_NurseCallDevices = -2900029,
+        OST_RoomSeparationLines = -2900030,
     }
 
     public enum BuiltInParameter
@@ -21,6 +24,7 @@ namespace Autodesk.Revit.DB
         SHEET_NUMBER = -1900001, SHEET_ISSUE_DATE = -1900002, SHEET_SCALE = -1900003,
         SHEET_CURRENT_REVISION = -1900004, SHEET_CURRENT_REVISION_DATE = -1900005, VIEW_SCALE = -1900006,
         VIEWER_ANNOTATION_CROP_ACTIVE = -1900007, VIEWER_CROP_REGION_VISIBLE = -1900008,
+        WALL_ATTR_ROOM_BOUNDING = -1900009,
     }
 
     public class Category

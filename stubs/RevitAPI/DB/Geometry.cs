@@ -1,7 +1,7 @@
 // Revit stand-in (RevitAPI): points, boxes, curves and references, as plain values (feet).
 namespace Autodesk.Revit.DB
 {
-    public class XYZ
+    public partial class XYZ
     {
         public static readonly XYZ Zero = new XYZ(0, 0, 0);
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
         public XYZ Max { get; set; } = XYZ.Zero;
     }
 
-    public abstract class Curve
+    public abstract partial class Curve
     {
         public abstract XYZ GetEndPoint(int index);
     }

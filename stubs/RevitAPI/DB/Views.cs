@@ -61,6 +61,7 @@ namespace Autodesk.Revit.DB
             GenLevelId = levelId;
             AddParameter(new Parameter(BuiltInParameter.VIEW_SCALE, "View Scale", StorageType.Integer, 100));
             AddParameter(new Parameter("Scope Box", StorageType.ElementId, ElementId.InvalidElementId));
+            AddParameter(new Parameter("Associated Level", StorageType.ElementId, levelId, isReadOnly: true));
             AddParameter(new Parameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, "Annotation Crop", StorageType.Integer, 0, SpecTypeId.Boolean.YesNo));
             AddParameter(new Parameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE, "Crop Region Visible", StorageType.Integer, 1, SpecTypeId.Boolean.YesNo));
         }
