@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// Revit runs add-in code on one thread; so do the tests (the session-wide schema registry and the process environment are shared).
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FABAtool.Tests;
 
 /// <summary>Points the application-data folder at a fresh temporary folder, so no test writes outside it.</summary>

@@ -22,6 +22,11 @@ public class CyteNorTests
     /// <summary>The command classes built into the app folder: class name -> tool code, access level, tab, panel.</summary>
     private static readonly Dictionary<string, (string, EAccessLevel, string, string)> ExpectedCommands = new()
     {
+        ["Command_CreatePattern"] = ("C.001", EAccessLevel.Public, "FABAtool", "Project Utilities"),
+        ["Command_QaV_workflow"] = ("C.003", EAccessLevel.Public, "FABAtool", "QAV"),
+        ["Command_FlipState"] = ("C.005", EAccessLevel.Public, "FABAtool", "Project Utilities"),
+        ["Command_TypeParameters"] = ("C.009", EAccessLevel.Restricted, "FABAtool", "Project Utilities"),
+        ["Command_ExportViews"] = ("C.011", EAccessLevel.Public, "FABAtool", "Output"),
     };
 
     [Fact]

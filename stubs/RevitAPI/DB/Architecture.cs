@@ -96,7 +96,7 @@ namespace Autodesk.Revit.DB
             var corners = new[] { new XYZ(min.X, min.Y, max.Z), new XYZ(max.X, min.Y, max.Z), max, new XYZ(min.X, max.Y, max.Z) };
             for (int i = 0; i < 4; i++) outline.Append(Line.CreateBound(corners[i], corners[(i + 1) % 4]));
             SketchId = new Sketch(document, new CurveArrArray(outline)).Id;
-            AddParameter(new Parameter("Area", StorageType.Double, (max.X - min.X) * (max.Y - min.Y), SpecTypeId.Area, isReadOnly: true));
+            AddParameter(new Parameter("Area", StorageType.Double, (max.X - min.X) * (max.Y - min.Y), isReadOnly: true));
             _shape = new SlabShapeEditor(this);
         }
 

@@ -56,7 +56,7 @@ namespace Autodesk.Revit.DB
     public class ViewPlan : View
     {
         /// <summary>Stand-in only: a plan with the parameters a new plan has.</summary>
-        public ViewPlan(Document document, ViewType viewType) : base(document, viewType)
+        public ViewPlan(Document document, ViewType viewType, ElementId levelId) : base(document, viewType)
         {
             AddParameter(new Parameter(BuiltInParameter.VIEW_SCALE, "View Scale", StorageType.Integer, 100));
             AddParameter(new Parameter("Scope Box", StorageType.ElementId, ElementId.InvalidElementId));
@@ -96,7 +96,7 @@ namespace Autodesk.Revit.DB
         {
             document.RequireTransaction();
             var level = document.GetElement(levelId) ?? throw new Exceptions.ArgumentException("The level does not exist.");
-            var plan = new ViewPlan(document, viewType);
+            var plan = new ViewPlan(document, viewType, levelId);
             var name = level.Name;
             for (int i = 1; document.Elements.OfType<View>().Any(v => v != plan && v is not ViewSheet && v.Name == name); i++)
                 name = $"{level.Name} ({i})";
