@@ -226,9 +226,14 @@ namespace VELDELIA.RevitServices
             if (SharedParameterHelper.Exists(doc, listName, sheetCategory))
                 return true;
 
+            // The list's revision and dates are text parameters on Project Information, which publishing
+            // steps and DeleteDrawingList removes with the list.
+            var projectInfo = new List<Category> { doc.Settings.Categories.get_Item(BuiltInCategory.OST_ProjectInformation) };
             return SharedParameterHelper.Create(
                 uiApp, doc, listName, new List<Category> { sheetCategory },
-                false, SpecTypeId.Boolean.YesNo);
+                false, SpecTypeId.Boolean.YesNo)
+                && new[] { DrawingListParameterNames.Revision(listName), DrawingListParameterNames.RevisionDate(listName), DrawingListParameterNames.DocumentDate(listName) }
+                    .All(name => SharedParameterHelper.Create(uiApp, doc, name, projectInfo));
         }
 
         public bool DeleteDrawingList(Document doc, string listName)
