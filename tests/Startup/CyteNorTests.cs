@@ -25,6 +25,7 @@ public class CyteNorTests
         ["Command_CreatePattern"] = ("C.001", EAccessLevel.Public, "FABAtool", "Project Utilities"),
         ["Command_QaV_workflow"] = ("C.003", EAccessLevel.Public, "FABAtool", "QAV"),
         ["Command_FlipState"] = ("C.005", EAccessLevel.Public, "FABAtool", "Project Utilities"),
+        ["Command_Sheets"] = ("C.007", EAccessLevel.Public, "FABAtool", "Output"),
         ["Command_TypeParameters"] = ("C.009", EAccessLevel.Restricted, "FABAtool", "Project Utilities"),
         ["Command_ExportViews"] = ("C.011", EAccessLevel.Public, "FABAtool", "Output"),
     };
