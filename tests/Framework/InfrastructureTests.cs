@@ -37,7 +37,7 @@ public class InfrastructureTests
     {
         var settings = new SettingsService();
         var doc = new Document("P", Path.Combine(TestEnvironment.NewFolder(), "P.rvt"));
-        var vm = SampleCommandViewModel.Resolve();
+        var vm = MvvmTests.Resolve();
         vm.SetExecutionContext(new UIApplication(new Application()), doc);
         settings.Load(doc, vm);
         vm.PatternName = "Hatch";
@@ -45,7 +45,7 @@ public class InfrastructureTests
         vm.OnBeforeSave(doc);
         settings.Save(doc, vm);
 
-        var again = SampleCommandViewModel.Resolve();
+        var again = MvvmTests.Resolve();
         again.SetExecutionContext(vm.UIApplication, doc);
         settings.Load(doc, again);
 

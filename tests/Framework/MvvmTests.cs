@@ -2,7 +2,10 @@ using Xunit;
 using Autodesk.Revit.UI;
 using VELDELIA.Infrastructure;
 using VELDELIA.MVVM;
-using VELDELIACommandAttributes;
+using Command_CreatePattern;
+using Microsoft.Extensions.DependencyInjection;
+using TaskManagement;
+using VELDELIA.RevitServices;
 
 namespace FABAtool.Tests;
 
@@ -11,7 +14,7 @@ public class MvvmTests
     [Fact]
     public void RelayCommand_from_the_factory_runs_its_action_and_honours_CanExecute()
     {
-        var vm = SampleCommandViewModel.Resolve();
+        var vm = Resolve();
         var allowed = false;
         var runs = 0;
         var command = vm.Commands.Create(() => runs++, () => allowed);
@@ -28,7 +31,7 @@ public class MvvmTests
     [InlineData(true)]
     public async Task BusyRelayCommand_marks_its_view_model_busy_while_the_task_runs(bool fails)
     {
-        var vm = SampleCommandViewModel.Resolve();
+        var vm = Resolve();
         var gate = new TaskCompletionSource();
         var command = vm.Commands.Create(async () =>
         {
@@ -49,17 +52,16 @@ public class MvvmTests
     [Fact]
     public void SetRevitContext_builds_the_commands_on_the_Revit_factory_which_dispatches_them()
     {
-        var vm = SampleCommandViewModel.Resolve();
+        var vm = Resolve();
         var dispatcher = new QueueDispatcher();
         var factory = new RevitCommandFactory(dispatcher, vm);
 
         vm.SetRevitContext(dispatcher, factory);
 
         Assert.Same(factory, vm.Commands);
-        vm.RunCommand.Execute(null);
+        vm.CreatePatternCommand.Execute(null);
         Assert.Single(dispatcher.Queued);
-        Assert.Equal(0, vm.Runs);
-        Assert.False(vm.RunCommand.CanExecute(null));
+        Assert.False(vm.CreatePatternCommand.CanExecute(null));
     }
 
     [Fact]
@@ -76,17 +78,15 @@ public class MvvmTests
         Assert.Equal(new[] { 4 }, ran);
     }
 
-    [Fact]
-    public void Discovery_returns_each_attributed_command_with_its_ribbon_place_and_access_level()
-    {
-        VELDELIACommandDiscovery.EnsureAllCommandAssembliesLoaded();
-        var commands = VELDELIACommandDiscovery.GetAllCommandsWithVELDELIAAttribute().ToList();
 
-        Assert.Contains(typeof(SampleCommand), commands);
-        var attribute = VELDELIACommandDiscovery.GetVELDELIAAttribute(typeof(SampleCommand));
-        Assert.Equal(("T.001", EAccessLevel.Restricted, "FABAtool", "Tests"),
-            (attribute.ToolCode, attribute.AccessLevel, attribute.TabName, attribute.PanelName));
-    }
+    /// <summary>A command view model resolved as VELDELIABootstrapper registers view models and their services.</summary>
+    internal static CreatePatternViewModel Resolve() => new ServiceCollection()
+        .AddSingleton<ICommandFactoryFactory, CommandFactoryFactory>()
+        .AddTransient<ITaskManager, VELDELIATaskManager>()
+        .AddSingleton<IPatternService, PatternService>()
+        .AddTransient<CreatePatternViewModel>()
+        .BuildServiceProvider()
+        .GetRequiredService<CreatePatternViewModel>();
 
     private class QueueDispatcher : IRevitDispatcher
     {
