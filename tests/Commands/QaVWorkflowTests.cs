@@ -59,12 +59,8 @@ public class QaVWorkflowTests
         With(new Floor(doc, level, new XYZ(20, 2, 0), new XYZ(28, 8, 1)), ("Rhino Type", "Decke"), ("Baufeld", "B8"));
         var rooms = new CategorySet();
         rooms.Insert(Category.Of(BuiltInCategory.OST_Rooms));
-        using (var t = new Transaction(doc))
-        {
-            t.Start();
-            doc.ParameterBindings.Insert(new InternalDefinition("Baufeld", SpecTypeId.String.Text), new InstanceBinding(rooms), GroupTypeId.Text);
-            t.Commit();
-        }
+        RevitDocuments.InTransaction(doc, () =>
+            doc.ParameterBindings.Insert(new InternalDefinition("Baufeld", SpecTypeId.String.Text), new InstanceBinding(rooms), GroupTypeId.Text));
 
         Launch(doc).CreateRoomsCommand.Execute(null);
 

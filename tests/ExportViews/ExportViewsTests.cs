@@ -70,12 +70,7 @@ public class ExportViewsTests
         AddView(doc, "Template").IsTemplate = true;
         new ViewSchedule(doc, "Doors", BuiltInCategory.OST_Doors);
         var sheet = new ViewSheet(doc, "A101");
-        using (var t = new Transaction(doc, "Place"))
-        {
-            t.Start();
-            Viewport.Create(doc, sheet.Id, placed.Id, XYZ.Zero);
-            t.Commit();
-        }
+        RevitDocuments.InTransaction(doc, () => Viewport.Create(doc, sheet.Id, placed.Id, XYZ.Zero));
         var (vm, services) = Launch(doc);
         // A list parameter that happens to bear a sentinel's name.
         services.GetRequiredService<IViewExportService>().CreateDrawingList(vm.UIApplication, doc, ViewListViewModel.SelectionSentinel);

@@ -80,10 +80,13 @@ namespace Autodesk.Revit.DB
             _undo.Clear();
         }
 
-        internal void RollBackJournal()
+        internal void RollBackJournal() => Undo(_undo);
+
+        /// <summary>Runs a journal's undo entries, last first, and empties it.</summary>
+        internal static void Undo(List<Action> journal)
         {
-            for (int i = _undo.Count - 1; i >= 0; i--) _undo[i]();
-            _undo.Clear();
+            for (int i = journal.Count - 1; i >= 0; i--) journal[i]();
+            journal.Clear();
         }
     }
 }

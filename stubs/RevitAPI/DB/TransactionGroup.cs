@@ -35,8 +35,7 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus RollBack()
         {
-            for (int i = Journal.Count - 1; i >= 0; i--) Journal[i]();
-            Journal.Clear();
+            Document.Undo(Journal);
             return End(TransactionStatus.RolledBack);
         }
 
