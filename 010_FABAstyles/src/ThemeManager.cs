@@ -36,10 +36,15 @@ namespace FABAstyles
         /// <summary>
         /// Revit's colour scheme has a single counterpart here, the default theme, loaded when no theme is.
         /// </summary>
-        public static void ApplyColorScheme(Autodesk.Revit.ApplicationServices.Application app)
+        public static void ApplyColorScheme(Autodesk.Revit.ApplicationServices.Application app) => Instance.EnsureLoaded();
+
+        /// <summary>
+        /// Loads the default theme when none is loaded yet.
+        /// </summary>
+        internal void EnsureLoaded()
         {
-            if (Instance.CurrentTheme == null)
-                Instance.LoadTheme(DefaultTheme);
+            if (CurrentTheme == null)
+                LoadTheme(DefaultTheme);
         }
 
         internal void Register(VELDELIAWindow window)

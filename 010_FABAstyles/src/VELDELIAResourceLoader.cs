@@ -12,8 +12,7 @@ namespace FABAstyles
         {
             if (Application.Current == null)
                 new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-            if (ThemeManager.Instance.CurrentTheme == null)
-                ThemeManager.Instance.LoadTheme(ThemeManager.DefaultTheme);
+            ThemeManager.Instance.EnsureLoaded();
         }
     }
 }
