@@ -21,19 +21,19 @@ public static class DateClass
     }
 
     /// <summary>
-    /// Formats are tried in order, so "03/04/2024" reads as day 3, month 4. "/" stands for the
-    /// current culture's date separator.
+    /// Formats are tried in order, so "03/04/2024", "03.04.2024" and "03-04-2024" read as day 3,
+    /// month 4. "/" stands for the current culture's date separator.
     /// </summary>
     public static readonly string[] AcceptedFormats = new string[]
     {
         "dd/MM/yyyy",
+        "dd.MM.yyyy",
+        "dd-MM-yyyy",
         "MM.dd.yyyy",
         "MM-dd-yyyy",
         "yyyy/MM/dd",
         "yyyy.MM.dd",
         "MM/dd/yy",
-        "dd.MM.yyyy",
-        "dd-MM-yyyy",
         "yyyy-MM-dd"
     };
 

@@ -237,15 +237,16 @@ namespace VELDELIA.RevitServices
             if (newFiles.Length == 0) return;
 
             var claimed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var sheet in sheets)
+            // Longer sheet numbers claim their files first, so sheet "A1" cannot take "A10.dwg"
+            // whatever order the folder lists its files in.
+            foreach (var sheet in sheets.OrderByDescending(s => (s.SheetNumber ?? string.Empty).Length))
             {
                 try
                 {
                     var sanitisedNumber = SheetFilenameFormatter.Resolve("{Number}", sheet, doc);
                     if (string.IsNullOrWhiteSpace(sanitisedNumber)) continue;
-                    // Matching is by substring, so sheet "A1" can take "A10.dwg" when that file
-                    // comes first. The claimed set keeps one exported file from being given to two
-                    // sheets, and a sheet with no match keeps the name Revit gave it.
+                    // Matching is by substring. The claimed set keeps one exported file from being
+                    // given to two sheets, and a sheet with no match keeps the name Revit gave it.
                     var src = newFiles.FirstOrDefault(f =>
                         !claimed.Contains(f) &&
                         Path.GetFileNameWithoutExtension(f).IndexOf(sanitisedNumber, StringComparison.OrdinalIgnoreCase) >= 0);
@@ -487,14 +488,14 @@ namespace VELDELIA.RevitServices
         }
 
         /// <summary>
-        /// The token is escaped, but the value is not. A '$' in a sheet value would be read as a
-        /// substitution in the replacement string.
+        /// The token is escaped, and the value is inserted literally, so a '$' in a sheet value
+        /// stays a '$'.
         /// </summary>
         private static string ReplaceToken(string source, string token, string value)
             => System.Text.RegularExpressions.Regex.Replace(
                 source,
                 System.Text.RegularExpressions.Regex.Escape("{" + token + "}"),
-                value ?? string.Empty,
+                _ => value ?? string.Empty,
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         private static readonly System.Text.RegularExpressions.Regex _invalidFileChars =

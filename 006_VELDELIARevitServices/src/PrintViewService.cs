@@ -313,13 +313,13 @@ namespace VELDELIA.RevitServices
             // using the user's template; unclaimed files are left as Revit wrote them.
             var claimed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-            foreach (var fv in views)
+            // Longer view names claim their files first, so "Level 1" cannot take the file of
+            // "Level 10" whatever order the folder lists its files in.
+            foreach (var fv in views.OrderByDescending(v => (v.Name ?? string.Empty).Length))
             {
                 try
                 {
-                    // Matching on the sanitised view name only: for example "Level 1" also matches
-                    // a file called "Level 10", and since the first unclaimed hit wins, the order
-                    // of the views decides which file each view gets.
+                    // Matching on the sanitised view name only; the first unclaimed hit wins.
                     var sanitisedName = ViewFilenameFormatter.Resolve("{Name}", fv, doc);
                     if (string.IsNullOrWhiteSpace(sanitisedName)) continue;
 

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using VELDELIA.Infrastructure;
 using VELDELIA.Settings;
@@ -121,7 +122,10 @@ public class SelectionFilterService : ISelectionFilterService, IRegisterAsServic
         return rule.Operator switch
         {
             ParameterMatchOperator.Equals            => string.Equals(actual, expected, StringComparison.OrdinalIgnoreCase),
-            // Every other operator evaluates as Contains.
+            ParameterMatchOperator.DoesNotEqual      => !string.Equals(actual, expected, StringComparison.OrdinalIgnoreCase),
+            ParameterMatchOperator.DoesNotContain    => actual.IndexOf(expected, StringComparison.OrdinalIgnoreCase) < 0,
+            ParameterMatchOperator.MatchesRegex      => Regex.IsMatch(actual, expected, RegexOptions.IgnoreCase),
+            ParameterMatchOperator.DoesNotMatch      => !Regex.IsMatch(actual, expected, RegexOptions.IgnoreCase),
             _ => actual.IndexOf(expected, StringComparison.OrdinalIgnoreCase) >= 0,
         };
     }

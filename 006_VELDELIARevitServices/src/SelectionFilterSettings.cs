@@ -32,8 +32,7 @@ public class ParameterRule
 public enum ParameterMatchOperator
 {
     /// <summary>
-    /// Only Equals gets its own comparison. Every other member is evaluated as case-insensitive
-    /// Contains.
+    /// Every member compares case-insensitively.
     /// </summary>
     Equals,
     DoesNotEqual,

@@ -56,12 +56,11 @@ namespace VELDELIA.RevitServices
         public List<VELDELIARevitSheet> GetDefaultSelectedList(List<VELDELIARevitSheet> allSheets)
         {
             // A sheet counts as preselected when any Yes/No parameter whose name starts with
-            // "VELDELIA" holds true. Values are boxed ints from GetParameterValue, so the bool
-            // pattern only matches if a caller has replaced them with bools.
+            // "VELDELIA" holds true, or a non-zero int as GetParameterValue boxes it.
             var selection = allSheets
                 .Where(s => s.YesNoParameters.Any(p =>
                     p.Key.StartsWith("VELDELIA") &&
-                    p.Value.Value is bool selected && selected))
+                    (p.Value.Value is bool selected && selected || p.Value.Value is int ticked && ticked != 0)))
                 .ToList();
 
             // With nothing ticked the whole list comes back, so the caller never receives an empty

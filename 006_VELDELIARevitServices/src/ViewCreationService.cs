@@ -179,7 +179,7 @@ namespace VELDELIA.RevitServices
                             string levelNumber = level.Name.StartsWith("Plan ")
                                 ? level.Name.Substring("Plan ".Length)
                                 : level.Name;
-                            string baseName = settings.SheetNamePrefix + "-Plan-0" + levelNumber + settings.SheetNameMidfix + scopeBox.Name;
+                            string baseName = settings.SheetNamePrefix + "-Plan-" + levelNumber.PadLeft(2, '0') + settings.SheetNameMidfix + scopeBox.Name;
 
                             // Create view
                             ViewPlan newView;
@@ -241,8 +241,8 @@ namespace VELDELIA.RevitServices
                             var newSheet = ViewSheet.Create(doc, titleblockId);
                             newSheet.Name        = baseName;
                             // With prefix "A", level "Plan 2", midfix "X" and scope box "N", the sheet
-                            // number is "A-02-XN". The "-0" is always inserted, so "Plan 12" gives "A-012-XN".
-                            newSheet.SheetNumber = $"{settings.SheetNumberPrefix}-0{levelNumber}-{settings.SheetNumberMidfix}{scopeBox.Name}";
+                            // number is "A-02-XN". The number is padded to two digits, so "Plan 12" gives "A-12-XN".
+                            newSheet.SheetNumber = $"{settings.SheetNumberPrefix}-{levelNumber.PadLeft(2, '0')}-{settings.SheetNumberMidfix}{scopeBox.Name}";
                             result.SheetsCreated++;
 
                             // Center viewport on sheet

@@ -74,8 +74,8 @@ namespace VELDELIA.RevitServices
         {
             var pattern = Regex.Escape("{" + token + "}");
             // The escaped pattern matches literal braces; IgnoreCase makes "{name}" and "{NAME}"
-            // both resolve.
-            return Regex.Replace(source, pattern, value ?? string.Empty, RegexOptions.IgnoreCase);
+            // both resolve. The value is inserted literally, so a '$' in it stays a '$'.
+            return Regex.Replace(source, pattern, _ => value ?? string.Empty, RegexOptions.IgnoreCase);
         }
 
         private static readonly Regex _invalidFileChars = new Regex(

@@ -95,9 +95,10 @@ namespace VELDELIA.OpenXml
         private static Cell BuildCell(string value, ExcelCellFormats format)
         {
             Cell cell = new Cell { StyleIndex = (uint)format };
-            // NumberStyles.Any accepts currency symbols, thousands separators and parentheses, so
-            // "(1,000)" is stored as the number -1000.
-            if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out double num))
+            // A number only when the text reads back unchanged from it, so "001", "1.10" and "12,50"
+            // stay text.
+            if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out double num)
+                && num.ToString(CultureInfo.InvariantCulture) == value)
             {
                 cell.CellValue = new CellValue(num.ToString(CultureInfo.InvariantCulture));
                 cell.DataType = CellValues.Number;

@@ -40,15 +40,15 @@ public class VELDELIATaskManager : ITaskManager
         if (_isWorking) return;
 
         _isWorking = true;
-        _currentTaskIndex = -1;
         // Not awaited, so Start returns at once.
         _ = ExecuteNextAsync();
     }
 
     private async Task ExecuteNextAsync()
     {
-        // Starting at -1, the first call runs task 0. With no tasks left, or none added, the final
-        // status and TaskCompleted are raised.
+        // Each call runs the task after the last one run, starting at task 0. With no tasks left,
+        // or none added, the final status and TaskCompleted are raised, and the index steps back
+        // so that a later Start goes on from the first task not yet run.
         _currentTaskIndex++;
 
         if (_currentTaskIndex < _tasks.Count)
@@ -57,6 +57,7 @@ public class VELDELIATaskManager : ITaskManager
         }
         else
         {
+            _currentTaskIndex--;
             _isWorking = false;
             StatusChanged?.Invoke(this, "✅ All tasks completed.");
             TaskCompleted?.Invoke(this, EventArgs.Empty);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using FenroVo;
 using Xunit;
 
@@ -16,6 +17,18 @@ public class DateClassTests
     {
         Assert.True(DateClass.IsDateButNotCorrectFormat(date));
         Assert.Equal("2024-03-15", DateClass.ReturnDateInCorrectFormat(date));
+    }
+
+    [Fact]
+    public void DottedAndDashedDatesReadDayFirst()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
+            Assert.Equal(new[] { "2024-04-03", "2024-04-03" }, new[] { "03.04.2024", "03-04-2024" }.Select(DateClass.ReturnDateInCorrectFormat));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Theory]

@@ -32,4 +32,18 @@ public class ExcelCreatorTests
         Assert.Equal((8u, OrientationValues.Landscape, 1u, 0u), (pageSetup.PaperSize!.Value, pageSetup.Orientation!.Value, pageSetup.FitToWidth!.Value, pageSetup.FitToHeight!.Value));
         Assert.True(worksheet.GetFirstChild<SheetProperties>()!.PageSetupProperties!.FitToPage!.Value);
     }
+
+    [Fact]
+    public void Create_StoresANumberOnlyWhenItsTextReadsBackUnchanged()
+    {
+        var folder = TestEnvironment.NewFolder("xlsx");
+        var sheet = new ExcelSheet { SheetName = "List" };
+        sheet.AddRow().AddCell("001").AddCell("1.10").AddCell("12,50").AddCell("1.5");
+
+        ExcelCreator.Create(folder, "list", sheet);
+
+        using var document = SpreadsheetDocument.Open(Path.Combine(folder, "list.xlsx"), false);
+        var cells = document.WorkbookPart!.WorksheetParts.Single().Worksheet.Descendants<Cell>().Select(c => (c.CellValue!.Text, c.DataType!.Value));
+        Assert.Equal(new[] { ("001", CellValues.String), ("1.10", CellValues.String), ("12,50", CellValues.String), ("1.5", CellValues.Number) }, cells);
+    }
 }

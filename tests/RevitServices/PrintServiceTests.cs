@@ -47,4 +47,32 @@ public class PrintServiceTests
         Assert.EndsWith(" Views 001", folder);
         Assert.Equal(new[] { "FloorPlan - Level 1.dwg", "Section - Section A.dwg" }, Files(folder));
     }
+
+    [Fact]
+    public async Task ALongerSheetNumberOrViewNameKeepsItsOwnDwgFromAShorterOneItContains()
+    {
+        // Walked shortest first, each would take the file listed first among those containing it.
+        var sheets = new[] { ("A1", "Plan"), ("A10", "Detail"), ("A100", "Roof"), ("A1000", "Site") };
+        var views = new[] { "Schnitt 1", "Schnitt 10", "Schnitt 100", "Schnitt 1000" };
+        foreach (var (number, name) in sheets) new ViewSheet(_doc, number, name);
+        foreach (var name in views) new View(_doc, ViewType.Section) { Name = name };
+
+        var sheetFolder = new PrintService(new FileSystemService()).PrintSheets(_doc, await new SheetService().GetAllSheetsWithYesNoAsync(_doc), TestEnvironment.NewFolder(), _options, "Issue", null);
+        _options.NamingTemplate = "{Name}";
+        var viewFolder = new PrintViewService(new FileSystemService()).PrintViews(_doc, await new ViewExportService().GetAllViewsWithYesNoAsync(_doc), TestEnvironment.NewFolder(), _options);
+
+        // Each file holds the names of the views Revit drew into it.
+        Assert.All(sheets, s => Assert.Equal(s.Item2, File.ReadAllText(Path.Combine(sheetFolder, $"{s.Item1} - {s.Item2}.dwg")).Trim()));
+        Assert.All(views, v => Assert.Equal(v, File.ReadAllText(Path.Combine(viewFolder, v + ".dwg")).Trim()));
+    }
+
+    [Fact]
+    public void ADollarInASheetOrViewValueIsInsertedLiterally()
+    {
+        var sheet = new VELDELIARevitElement.VELDELIARevitSheet { SheetNumber = "A102", SheetName = "Costs $$ 2024" };
+        var view = new VELDELIARevitElement.VELDELIARevitView { Name = "Plan $0 West" };
+
+        Assert.Equal("A102 - Costs $$ 2024", SheetFilenameFormatter.Resolve("{Number} - {Name}", sheet, _doc));
+        Assert.Equal("A102 - Plan $0 West", ViewFilenameFormatter.Resolve("A102 - {Name}", view, _doc));
+    }
 }

@@ -33,6 +33,10 @@ public class SelectionFilterServiceTests
     [Theory]
     [InlineData(ParameterMatchOperator.Equals, "d-1", new[] { "D-1" })]
     [InlineData(ParameterMatchOperator.Contains, "D-1", new[] { "D-1", "d-10" })]
+    [InlineData(ParameterMatchOperator.DoesNotEqual, "D-1", new[] { "d-10" })]
+    [InlineData(ParameterMatchOperator.DoesNotContain, "d-10", new[] { "D-1" })]
+    [InlineData(ParameterMatchOperator.MatchesRegex, @"^d-\d$", new[] { "D-1" })]
+    [InlineData(ParameterMatchOperator.DoesNotMatch, @"^D-\d$", new[] { "d-10" })]
     public void FilterKeepsTheIdsOfTheAllowedCategoriesWhoseParameterMatches(ParameterMatchOperator op, string value, string[] expectedMarks)
     {
         var spec = new SelectionFilterSpec();

@@ -57,6 +57,21 @@ public class SheetServiceTests
         Assert.Null(_sheet.LookupParameter("Issue"));
     }
 
+    [Fact]
+    public async Task TheDefaultSelectionIsTheSheetsTickedOnAVeldeliaList()
+    {
+        foreach (var number in new[] { "A102", "A103", "A104" }) new ViewSheet(_doc, number, "Plan");
+        var service = new SheetService();
+        service.CreateDrawingList(_uiApp, _doc, "VELDELIA_PDF");
+        var sheets = await service.GetAllSheetsWithYesNoAsync(_doc);
+        service.WriteYesNoParameter(_doc, sheets[1], "VELDELIA_PDF", true);
+        service.WriteYesNoParameter(_doc, sheets[3], "VELDELIA_PDF", true);
+
+        var selected = service.GetDefaultSelectedList(await service.GetAllSheetsWithYesNoAsync(_doc));
+
+        Assert.Equal(new[] { sheets[1].SheetNumber, sheets[3].SheetNumber }, selected.Select(s => s.SheetNumber));
+    }
+
     [Theory]
     [InlineData("0", "A")]
     [InlineData("AZ", "BA")]

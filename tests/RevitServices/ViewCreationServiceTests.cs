@@ -70,6 +70,18 @@ public class ViewCreationServiceTests
     }
 
     [Fact]
+    public void ATwoDigitLevelNumberIsNotPaddedFurther()
+    {
+        Element(_doc, BuiltInCategory.OST_Levels, "Plan 12");
+        var settings = new ViewCreationSettings { SelectedLevels = { "Plan 12" }, SelectedScopeBoxes = { "South" }, SheetNumberPrefix = "A", SheetNamePrefix = "P", SheetNameMidfix = "-" };
+
+        _service.CreateViewsAndSheets(_doc, settings);
+
+        var sheet = _doc.Elements.OfType<ViewSheet>().Single();
+        Assert.Equal(("A-12-South", "P-Plan-12-South"), (sheet.SheetNumber, sheet.Name));
+    }
+
+    [Fact]
     public void AnUnknownViewFamilyCreatesNothing()
     {
         var settings = new ViewCreationSettings { SelectedLevels = { "Plan 1" }, SelectedScopeBoxes = { "North" }, ViewFamily = "Section" };

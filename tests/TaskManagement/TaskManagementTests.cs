@@ -31,6 +31,28 @@ public class TaskManagementTests
     }
 
     [Fact]
+    public async Task Manager_StartedAgain_GoesOnFromTheFirstTaskNotYetRun()
+    {
+        var ran = new List<string>();
+        var manager = new VELDELIATaskManager();
+        async Task Run(string name)
+        {
+            var done = new TaskCompletionSource();
+            EventHandler completed = (_, _) => done.SetResult();
+            manager.TaskCompleted += completed;
+            manager.AddTask(new VELDELIAInlineTaskGroup(name).Add(name, () => { ran.Add(name); return Task.CompletedTask; }));
+            manager.Start();
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            manager.TaskCompleted -= completed;
+        }
+
+        await Run("A");
+        await Run("B");
+
+        Assert.Equal(new[] { "A", "B" }, ran);
+    }
+
+    [Fact]
     public async Task CompositeBuilder_WeightsSteps()
     {
         var progress = new List<double>();
