@@ -100,7 +100,7 @@ namespace VELDELIA.Infrastructure
                 // window instead of creating a second one.
                 _openWindows[vmType] = window;
                 window.Closing += (s, e) =>
-                    HandleClosing(viewModel, doc, settings: VELDELIABootstrapper.Get<ISettingsService>(), dispatcher, e);
+                    HandleClosing(viewModel, viewModel.Document, settings: VELDELIABootstrapper.Get<ISettingsService>(), dispatcher, e);
                 // Remove from registry only on real Closed — not on the close-cancelled path
                 window.Closed += (_, _) => { _openWindows.Remove(vmType); viewModel.NotifyClosed(); };
                 window.ContentPresenterDataContext = viewModel;

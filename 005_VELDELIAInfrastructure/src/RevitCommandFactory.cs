@@ -72,17 +72,28 @@ namespace VELDELIA.Infrastructure
         }
 
         /// <summary>
-        /// Async actions don't go through the Revit dispatcher; BusyRelayCommand tracks busy state
-        /// on the view model.
+        /// Async actions also run through the Revit dispatcher; the command's task completes when
+        /// the action has run, so BusyRelayCommand tracks busy state on the view model until then.
         /// </summary>
         public BusyRelayCommand Create(Func<Task> action, Func<bool> canExecute = null)
         {
-            return new BusyRelayCommand(_viewModel, action, canExecute);
+            return new BusyRelayCommand(_viewModel, () => DispatchAsync(action), canExecute);
         }
 
         public BusyRelayCommand<T> Create<T>(Func<T, Task> action, Func<T, bool> canExecute = null)
         {
-            return new BusyRelayCommand<T>(_viewModel, action, canExecute);
+            return new BusyRelayCommand<T>(_viewModel, param => DispatchAsync(() => action(param)), canExecute);
+        }
+
+        private Task DispatchAsync(Func<Task> action)
+        {
+            var done = new TaskCompletionSource();
+            _dispatcher.Dispatch(async app =>
+            {
+                try { await action(); done.SetResult(); }
+                catch (Exception ex) { done.SetException(ex); }
+            });
+            return done.Task;
         }
     }
 }

@@ -549,12 +549,15 @@ public class PatternService : IPatternService, IRegisterAsService
         transaction.Start();
         try
         {
-            Autodesk.Revit.DB.FillPatternElement.Create(doc, fillPattern);
+            // A model pattern of that name is given the new grids, so the model matches the .pat file.
+            var existing = Autodesk.Revit.DB.FillPatternElement.GetFillPatternElementByName(doc, Autodesk.Revit.DB.FillPatternTarget.Model, pattern.Name);
+            if (existing != null) existing.SetFillPattern(fillPattern);
+            else Autodesk.Revit.DB.FillPatternElement.Create(doc, fillPattern);
             transaction.Commit();
         }
         catch
         {
-            // Pattern may already exist
+            // A failure leaves the model as it was: the transaction rolls back when disposed.
         }
     }
 

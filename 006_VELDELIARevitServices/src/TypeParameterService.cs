@@ -173,20 +173,21 @@ namespace VELDELIA.RevitServices
                     };
 
                     // ElementId and other storage kinds are read but stored in no group.
-                    // Parameters sharing a name overwrite each other, and the last one read wins.
+                    // Of parameters sharing a name the first one read is kept, the one that
+                    // WriteTypeParameter writes.
                     switch (p.StorageType)
                     {
                         case StorageType.Integer:
                             // Yes/No parameters are stored as integers, so they are told apart by
                             // their data type.
-                            if (IsYesNo(p)) dto.YesNoParameters[def.Name] = record;
-                            else dto.IntegerParameters[def.Name] = record;
+                            if (IsYesNo(p)) dto.YesNoParameters.TryAdd(def.Name, record);
+                            else dto.IntegerParameters.TryAdd(def.Name, record);
                             break;
                         case StorageType.Double:
-                            dto.NumberParameters[def.Name] = record;
+                            dto.NumberParameters.TryAdd(def.Name, record);
                             break;
                         case StorageType.String:
-                            dto.TextParameters[def.Name] = record;
+                            dto.TextParameters.TryAdd(def.Name, record);
                             break;
                         default:
                             break;

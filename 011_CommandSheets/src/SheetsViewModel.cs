@@ -104,9 +104,11 @@ public class SheetsViewModel : BaseCommandViewModel, IRegisterAsViewModel
             MaintenanceSettings.Preliminary = Settings.PreliminaryPrint;
             _maintenanceService.Run(UIApplication, Document,
                 sheets.Select(s => (ViewSheet)Document.GetElement(new ElementId(s.Id))), MaintenanceSettings);
-            // Maintenance changes numbers, names, dates and sizes, so the export reads the sheets again.
+            // Maintenance changes numbers, names, dates and sizes, so the rows are reloaded from the
+            // document and the export uses them.
             var ids = sheets.Select(s => s.Id).ToHashSet();
-            sheets = _sheetService.GetAllSheetsWithYesNoAsync(Document).GetAwaiter().GetResult().Where(s => ids.Contains(s.Id)).ToList();
+            ReloadSheets().GetAwaiter().GetResult();
+            sheets = DrawingList.FilteredSheets.Select(r => r.Sheet).Where(s => ids.Contains(s.Id)).ToList();
         }
 
         var folder = _printService.PrintSheets(Document, sheets, Settings.OutputFolder, Settings.ToExportOptions(), listName, info,

@@ -44,6 +44,19 @@ public class CreatePatternTests
     }
 
     [Fact]
+    public void Run_again_with_the_same_name_the_model_pattern_takes_the_new_lines()
+    {
+        var doc = Square(out var uiApp);
+        Pick(uiApp, Draw(doc, "Dash", 0.2, 0.5, 0.8, 0.5));
+        CreatePattern(uiApp, doc, "Hatch", 10);
+        Pick(uiApp, Draw(doc, "Dash", 0.5, 0.9, 0.5, 0.1));
+
+        CreatePattern(uiApp, doc, "Hatch", 10);
+
+        Assert.Equal(2, doc.Elements.OfType<FillPatternElement>().Single().GetFillPattern().GetFillGrids().Count);
+    }
+
+    [Fact]
     public void Boundary_lines_that_are_not_detail_lines_give_no_tile_so_nothing_is_created()
     {
         var doc = new Document("P", Path.Combine(TestEnvironment.NewFolder(), "P.rvt"));

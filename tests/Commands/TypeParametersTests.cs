@@ -79,6 +79,20 @@ public class TypeParametersTests
     }
 
     [Fact]
+    public void Of_two_parameters_sharing_a_name_the_first_is_shown_and_written()
+    {
+        _door.AddParameter(new Parameter("Fire Rating", StorageType.String, "EI60"));
+        var second = new Parameter("Fire Rating", StorageType.String, "EI90");
+        _door.AddParameter(second);
+        var row = Row(Open("Doors").SelectedCategory.Types[0], "Fire Rating");
+        Assert.Equal("EI60", row.TextValue);
+
+        Edit(() => row.TextValue = "EI30");
+
+        Assert.Equal(("EI30", "EI90"), (Row(Open("Doors").SelectedCategory.Types[0], "Fire Rating").TextValue, second.AsString()));
+    }
+
+    [Fact]
     public void Selection_tab_lists_the_types_of_the_selected_instances_once_each()
     {
         var ids = new[] { new FamilyInstance(_doc, _door), new FamilyInstance(_doc, _wall), new FamilyInstance(_doc, _door) };

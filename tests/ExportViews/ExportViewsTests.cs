@@ -98,6 +98,28 @@ public class ExportViewsTests
         Assert.Equal(1, view.LookupParameter("List A").AsInteger());
     }
 
+    [Fact]
+    public async Task Settings_saved_on_close_after_a_document_switch_go_to_the_current_document()
+    {
+        var hospital = NewDocument();
+        AddView(hospital, "Plan A", listA: 1);
+        var (first, _) = Launch(hospital);
+        first.ViewList.SelectedList = "List A";
+        new SettingsService().Save(hospital, first);
+        var (vm, _) = Launch(hospital);
+        await vm.OnStartupAsync();
+        var school = NewDocument();
+        AddView(school, "Plan S", listA: 0);
+
+        vm.UIApplication.RaiseViewActivated(school);
+        vm.ViewList.SelectedList = ViewListViewModel.SelectionSentinel;
+        // CommandHost's close with SaveOnClose Silent, against the view model's current document.
+        vm.OnBeforeSave(vm.Document);
+        new SettingsService().Save(vm.Document, vm);
+
+        Assert.Equal(("List A", ViewListViewModel.SelectionSentinel), (Launch(hospital).Item1.ViewList.SelectedList, Launch(school).Item1.ViewList.SelectedList));
+    }
+
     private static Document NewDocument() => new("P", Path.Combine(TestEnvironment.NewFolder(), "P.rvt"));
 
     private static View AddView(Document doc, string name, int? listA = null)

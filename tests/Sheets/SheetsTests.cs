@@ -56,6 +56,24 @@ public class SheetsTests
     }
 
     [Fact]
+    public async Task A_list_is_created_when_the_Revit_dispatcher_runs_the_action_and_the_view_model_is_busy_until_then()
+    {
+        var a = Sheet("A101", "Plan");
+        var vm = await Launch();
+        var dispatcher = new HeldDispatcher();
+        vm.SetRevitContext(dispatcher, new RevitCommandFactory(dispatcher, vm));
+
+        var create = ((BusyRelayCommand<string>)vm.CreateListCommand).ExecuteAsync("Tender");
+        Assert.Null(a.LookupParameter("Tender"));
+        Assert.True(vm.IsBusy);
+        dispatcher.Held[0](_uiApp);
+        await create;
+
+        Assert.Equal(SpecTypeId.Boolean.YesNo, a.LookupParameter("Tender").Definition.GetDataType());
+        Assert.False(vm.IsBusy);
+    }
+
+    [Fact]
     public async Task Export_writes_the_ticked_sheets_as_DWG_and_a_drawing_list_marking_new_and_revised_sheets()
     {
         Sheet("A101", "Plan", "2024-03-01", issue: 1);
@@ -123,6 +141,24 @@ public class SheetsTests
     }
 
     [Fact]
+    public async Task After_an_export_with_maintenance_the_next_export_uses_the_maintained_sheets()
+    {
+        Sheet("A/104", "Details", "").With("Preliminary", StorageType.Integer, 0);
+        var vm = await Launch();
+        (vm.Settings.RunSheetMaintenance, vm.Settings.PreliminaryPrint, vm.Settings.ExportAsDrawingList) = (true, true, true);
+        vm.MaintenanceSettings.RunEnsureSharedParameters = false;
+        vm.ExportCommand.Execute(null);
+
+        vm.Settings.RunSheetMaintenance = false;
+        vm.ExportCommand.Execute(null);
+
+        var folder = Directory.GetDirectories(_output).Order().Last();
+        Assert.Equal(new[] { "A_104 - Details.dwg", "DrawingList_P.xlsx" }, Files(folder));
+        var (rows, _) = ReadXlsx(Path.Combine(folder, "DrawingList_P.xlsx"));
+        Assert.Equal(("A_104", DateClass.Today), (rows[^1][0], rows[^1][3]));
+    }
+
+    [Fact]
     public async Task Sentinels_and_built_in_lists_are_not_deleted()
     {
         var sheet = Sheet("A101", "Plan");
@@ -168,6 +204,13 @@ public class SheetsTests
     {
         var info = new SheetService().GetListRevisionInfo(_doc, "Issue");
         return (info.Revision, info.RevisionDate);
+    }
+
+    /// <summary>Holds what is dispatched, as Revit holds an external event's action until it raises it.</summary>
+    private sealed class HeldDispatcher : IRevitDispatcher
+    {
+        public List<Action<UIApplication>> Held { get; } = new();
+        public void Dispatch(Action<UIApplication> action) => Held.Add(action);
     }
 
     private static string[] Files(string folder) => Directory.GetFiles(folder).Select(Path.GetFileName).Order().ToArray();

@@ -35,7 +35,7 @@ namespace Autodesk.Revit.DB
 
     public class FillPatternElement : Element
     {
-        private readonly FillPattern _pattern;
+        private FillPattern _pattern;
 
         private FillPatternElement(Document document, FillPattern pattern) : base(document)
         {
@@ -44,6 +44,17 @@ namespace Autodesk.Revit.DB
         }
 
         public FillPattern GetFillPattern() => _pattern;
+
+        public void SetFillPattern(FillPattern fillPattern)
+        {
+            Document.RequireTransaction();
+            var old = _pattern;
+            _pattern = fillPattern;
+            Document.Record(() => _pattern = old);
+        }
+
+        public static FillPatternElement GetFillPatternElementByName(Document document, FillPatternTarget target, string name) =>
+            document.Elements.OfType<FillPatternElement>().FirstOrDefault(e => e.Name == name && e._pattern.Target == target);
 
         public static FillPatternElement Create(Document document, FillPattern fillPattern)
         {
