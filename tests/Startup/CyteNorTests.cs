@@ -44,6 +44,22 @@ public class CyteNorTests
     }
 
     [Fact]
+    public async Task The_splash_shows_the_user_details_that_arrive_after_it_and_the_running_Revit_version()
+    {
+        var added = new User { UserName = "Grace", Email = "grace@example.test", Company = "Navy" };
+        added.SetLoginUserId("grace");
+        await new AddUserViewModel(added, NullCommandFactory.Instance).AddUserToApi();
+        App._revitVersion = "2024";
+        var user = new User();
+
+        // a_Idling's order: the splash is shown for the new user, then the details are retrieved.
+        var splash = new StartUpViewModel(user, NullCommandFactory.Instance);
+        Call(new App(), "RetrieveExistingUserDetailsSync", "grace", user);
+
+        Assert.Equal(("Username: Grace", "Company: Navy", "Revit 2024"), (splash.UserDisplayUserName, splash.UserDisplayCompany, splash.RevitVersion));
+    }
+
+    [Fact]
     public void Ribbon_buttons_are_disabled_while_the_back_end_grants_no_licence()
     {
         var ribbon = new UIControlledApplication(new ControlledApplication());

@@ -7,7 +7,7 @@ using VersionHandling;
 
 namespace CyteNor;
 /// <summary>
-/// Builds display strings once from the given user; later changes to User do not refresh them.
+/// Builds display strings from the given user, and again whenever the user raises PropertyChanged.
 /// </summary>
 public class StartUpViewModel : BaseViewModel, IRegisterAsViewModel
 {
@@ -65,14 +65,21 @@ public class StartUpViewModel : BaseViewModel, IRegisterAsViewModel
     public StartUpViewModel(User user, ICommandFactory commandFactory) : base(commandFactory)
     {
         User = user;
+        BuildUserLabels();
+        // The user's details arrive after the splash is shown.
+        user.PropertyChanged += (_, _) => BuildUserLabels();
+        VELDELIAVersion = VersionInfo.Version;
+        // The running Revit's version, as App.OnStartup read it.
+        RevitVersion = "Revit " + App._revitVersion;
+    }
+
+    private void BuildUserLabels()
+    {
         // Each label is prefixed text plus the user value, e.g. "Company: " plus the company name;
         // a null value leaves just the prefix.
-        UserDisplayUserName = "Username: " + user.UserName;
-        UserDisplayCompany = "Company: " + user.Company;
-        UserDisplayLicenceExpiry = "License expires: " + user.LicenseExpiryDisplay;
-        UserDisplayPersonalMessage = user.PersonalMessage;
-        VELDELIAVersion = VersionInfo.Version;
-        // Fixed text, not read from the running host.
-        RevitVersion = "Revit 2025";
+        UserDisplayUserName = "Username: " + User.UserName;
+        UserDisplayCompany = "Company: " + User.Company;
+        UserDisplayLicenceExpiry = "License expires: " + User.LicenseExpiryDisplay;
+        UserDisplayPersonalMessage = User.PersonalMessage;
     }
 }
