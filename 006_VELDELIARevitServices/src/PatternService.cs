@@ -342,8 +342,9 @@ public class PatternService : IPatternService, IRegisterAsService
             }
             else if (Math.Abs(angle) > ThresholdRadianInverted)
             {
-                // Vertical (near 90 degrees)
+                // Vertical (near 90 degrees): the line starts at its low end, as a 90 degree line runs upward.
                 segment.InputAngleRadians = Degrees90InRadians;
+                if (segment.Min.Y > segment.Max.Y) (segment.Min, segment.Max) = (segment.Max, segment.Min);
                 segment.XPosition = 1;
                 segment.YPosition = 1;
                 segment.Partner = boundary;
@@ -499,6 +500,13 @@ public class PatternService : IPatternService, IRegisterAsService
                     shift = Math.Round(boundary.LengthY * Math.Sin(angleRad), 9);
                     offset = Math.Round(boundary.LengthY * Math.Cos(angleRad), 9);
                 }
+            }
+
+            // A DashDot line ends on a gap, which takes the tile's rest, so dash and gap alternate as a fill grid reads them.
+            if (pens.Count > 2 && pens[^2].Stroke < 0)
+            {
+                pens[^2] = new PatternPen(pens[^2].Stroke + pens[^1].Stroke);
+                pens.RemoveAt(pens.Count - 1);
             }
 
             result.Add(new PatternLine(

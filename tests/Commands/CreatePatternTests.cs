@@ -82,6 +82,20 @@ public class CreatePatternTests
         Assert.Empty(doc.Elements.OfType<FillPatternElement>().Single().GetFillPattern().GetFillGrids());
     }
 
+    [Fact]
+    public void A_near_vertical_line_starts_at_its_low_end_and_a_DashDot_line_alternates_dash_and_space_over_the_tile()
+    {
+        var doc = Square(out var uiApp);
+        Pick(uiApp, Draw(doc, "Dash", 0.1, 0.9, 0.1004, 0.1), Draw(doc, "DashDot", 0.25, 0.25, 0.75, 0.25));
+
+        CreatePattern(uiApp, doc, "Hatch", 10);
+
+        var grids = doc.Elements.OfType<FillPatternElement>().Single().GetFillPattern().GetFillGrids()
+            .Select(g => Describe(g.Angle * 180 / Math.PI, g.Origin.U, g.Origin.V, g.Shift, g.Offset, g.GetSegments()));
+        // Eight dashes of 1/32 ft, each followed by a gap; the last gap runs on to the end of the tile.
+        Assert.Equal(new[] { "90 @0.1,0.1 0/1 [0.8 0.2]", $"0 @0.25,0.25 0/1 [{string.Join(" ", Enumerable.Repeat("0.031", 15))} 0.531]" }, grids);
+    }
+
     [Theory]
     [InlineData(1, "45")]
     [InlineData(3, "18.435 18.435 18.435")]
