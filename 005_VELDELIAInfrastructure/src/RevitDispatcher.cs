@@ -1,17 +1,18 @@
 using VELDELIA.MVVM;
 using Autodesk.Revit.UI;
 using System;
+using System.Collections.Concurrent;
 using System.Windows;
 
 namespace VELDELIA.Infrastructure
 {
     /// <summary>
-    /// Holds a single pending slot: a second Dispatch before Revit runs the event replaces the
-    /// first action.
+    /// Queues the pending actions: a second Dispatch before Revit runs the event runs after the
+    /// first one, in the same event.
     /// </summary>
     public class RevitDispatcher : IRevitDispatcher
     {
-        private Action<UIApplication> _pending;
+        private readonly ConcurrentQueue<Action<UIApplication>> _pending = new();
         private readonly ExternalEvent _event;
 
         public RevitDispatcher()
@@ -21,29 +22,30 @@ namespace VELDELIA.Infrastructure
 
         public void Dispatch(Action<UIApplication> action)
         {
-            _pending = action;
+            _pending.Enqueue(action);
             _event.Raise();
         }
 
         internal void Execute(UIApplication app)
         {
-            var action = _pending;
-            // Cleared before the call so a failed action isn't run again on the next raise.
-            _pending = null;
-            try
+            // Taken off the queue before the call so a failed action isn't run again on the next raise.
+            while (_pending.TryDequeue(out var action))
             {
-                action?.Invoke(app);
-            }
-            catch (Exception ex)
-            {
-                // Exceptions escaping IExternalEventHandler.Execute are swallowed by Revit's
-                // handler runner, so the inner dispatch action's failure is invisible to the
-                // user. Surface it here for all dispatched actions.
-                MessageBox.Show(
-                    ex.GetType().Name + "\n\n" + ex.Message,
-                    "FABAtool Error",
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Error);
+                try
+                {
+                    action?.Invoke(app);
+                }
+                catch (Exception ex)
+                {
+                    // Exceptions escaping IExternalEventHandler.Execute are swallowed by Revit's
+                    // handler runner, so the inner dispatch action's failure is invisible to the
+                    // user. Surface it here for all dispatched actions.
+                    MessageBox.Show(
+                        ex.GetType().Name + "\n\n" + ex.Message,
+                        "FABAtool Error",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Error);
+                }
             }
         }
     }
