@@ -119,10 +119,12 @@ public class AreaUnitsService : IAreaUnitsService, IRegisterAsService
                 if (!src.CommonRooms.Contains(common.CommonRooms[0])) continue;
                 if (src.ApartmentNumber == common.ApartmentNumber)
                 {
+                    // The common room's own area also brings the entrances it lists.
                     common.Area += src.Area;
+                    common.Entrances.AddRange(src.Entrances);
                     common.NumberOfIdenticalAreas++;
                 }
-                else if (src.Entrances.Count == 0 || src.ApartmentName != src.Entrances[0])
+                else if (src.Entrances.Count == 0 || src.ApartmentNumber != src.Entrances[0])
                 {
                     common.Division++;
                 }
@@ -169,9 +171,10 @@ public class AreaUnitsService : IAreaUnitsService, IRegisterAsService
                     if (cr.Division < 1) { area.DistributedArea = cr.Area; area.DistributedAreaText = cr.Area.ToString(); }
                     else { area.DistributedArea = 0; area.DistributedAreaText = settings.DistributedText; }
                 }
-                else if (cr.Division > 0)
+                else if (cr.Division > 0 && (area.Entrances.Count == 0 || area.ApartmentNumber != area.Entrances[0]))
                 {
-                    // Shares add up across every entrance and common room the area lists.
+                    // Shares add up across every entrance and common room the area lists; an
+                    // entrance is no sharer of a common room, as in its division above.
                     area.DistributedArea += cr.Area / cr.Division;
                 }
             }

@@ -313,13 +313,13 @@ public class PatternService : IPatternService, IRegisterAsService
         PatternSegment boundary,
         IList<PatternSegment> segments)
     {
-        // Containment is tested on the sorted endpoints, so a line touching the rectangle edge
-        // still passes.
+        // Containment is tested on both endpoints, the lower and the upper one for a falling line too,
+        // so a line touching the rectangle edge still passes.
         return segments.Where(s =>
             s.Min.X >= boundary.Min.X &&
-            s.Min.Y >= boundary.Min.Y &&
+            Math.Min(s.Min.Y, s.Max.Y) >= boundary.Min.Y &&
             s.Max.X <= boundary.Max.X &&
-            s.Max.Y <= boundary.Max.Y
+            Math.Max(s.Min.Y, s.Max.Y) <= boundary.Max.Y
         ).ToList();
     }
 
@@ -565,7 +565,9 @@ public class PatternService : IPatternService, IRegisterAsService
         }
         catch
         {
-            // A failure leaves the model as it was: the transaction rolls back when disposed.
+            // A failure leaves the model as it was: the transaction rolls back when disposed, and the
+            // error reaches the caller, so no .pat file is written and no success is reported.
+            throw;
         }
     }
 

@@ -245,11 +245,13 @@ namespace VELDELIA.RevitServices
                 {
                     var sanitisedNumber = SheetFilenameFormatter.Resolve("{Number}", sheet, doc);
                     if (string.IsNullOrWhiteSpace(sanitisedNumber)) continue;
-                    // Matching is by substring. The claimed set keeps one exported file from being
-                    // given to two sheets, and a sheet with no match keeps the name Revit gave it.
+                    // Matching is on the number as Revit's name sets it off, " - A101 - ", so a number inside
+                    // the project's or another sheet's name does not match. The claimed set keeps one
+                    // exported file from being given to two sheets, and a sheet with no match keeps the
+                    // name Revit gave it.
                     var src = newFiles.FirstOrDefault(f =>
                         !claimed.Contains(f) &&
-                        Path.GetFileNameWithoutExtension(f).IndexOf(sanitisedNumber, StringComparison.OrdinalIgnoreCase) >= 0);
+                        Path.GetFileNameWithoutExtension(f).IndexOf(" - " + sanitisedNumber + " - ", StringComparison.OrdinalIgnoreCase) >= 0);
                     if (src == null) continue;
                     claimed.Add(src);
                     var finalName = SheetFilenameFormatter.Resolve(template, sheet, doc) + ".dwg";

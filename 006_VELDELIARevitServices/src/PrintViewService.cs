@@ -309,7 +309,7 @@ namespace VELDELIA.RevitServices
 
             if (newDwgs.Length == 0) return;
 
-            // Each view maps to a file whose name contains the view's filesystem-safe title. Match greedily and rename
+            // Each view maps to a file whose name ends with the view's filesystem-safe title. Match greedily and rename
             // using the user's template; unclaimed files are left as Revit wrote them.
             var claimed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -319,13 +319,15 @@ namespace VELDELIA.RevitServices
             {
                 try
                 {
-                    // Matching on the sanitised view name only; the first unclaimed hit wins.
+                    // Matching on the sanitised view name, with which Revit's name ends (" - Level 1"), so
+                    // a name inside the project's or the view type's does not match; the first
+                    // unclaimed hit wins.
                     var sanitisedName = ViewFilenameFormatter.Resolve("{Name}", fv, doc);
                     if (string.IsNullOrWhiteSpace(sanitisedName)) continue;
 
                     var source = newDwgs.FirstOrDefault(f =>
                         !claimed.Contains(f) &&
-                        Path.GetFileNameWithoutExtension(f).IndexOf(sanitisedName, StringComparison.OrdinalIgnoreCase) >= 0);
+                        Path.GetFileNameWithoutExtension(f).EndsWith(" - " + sanitisedName, StringComparison.OrdinalIgnoreCase));
                     if (source == null) continue;
 
                     // The file is claimed before the rename is attempted, so a failed or skipped

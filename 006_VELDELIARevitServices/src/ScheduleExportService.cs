@@ -55,11 +55,10 @@ public class ScheduleExportService : IScheduleExportService, IRegisterAsService
 
         using var t = new Transaction(doc, $"Set {paramName}");
         t.Start();
-        // On failure the catch leaves the transaction uncommitted, so disposing it at the end of
-        // the method discards the change. Yes/no values are stored as integers, 1 for yes and 0
-        // for no.
-        try { param.Set(value ? 1 : 0); t.Commit(); }
-        catch { /* silently skip */ }
+        // On failure the exception reaches the caller and the transaction, left uncommitted, is
+        // disposed at the end of the method, which discards the change. Yes/no values are stored as
+        // integers, 1 for yes and 0 for no.
+        param.Set(value ? 1 : 0); t.Commit();
     }
 
     public ScheduleExportResult Export(

@@ -138,13 +138,10 @@ namespace VELDELIA.RevitServices
             using (Transaction t = new Transaction(doc, $"Set {paramName}"))
             {
                 t.Start();
-                try
-                {
-                    // Yes/No parameters store integers, 1 for true and 0 for false.
-                    param.Set(value ? 1 : 0);
-                    t.Commit();
-                }
-                catch { return; }
+                // Yes/No parameters store integers, 1 for true and 0 for false. A failure reaches the
+                // caller, and the uncommitted transaction rolls back when disposed.
+                param.Set(value ? 1 : 0);
+                t.Commit();
             }
         }
 
@@ -194,13 +191,10 @@ namespace VELDELIA.RevitServices
             using (Transaction t = new Transaction(doc, $"Publish revision: {listName}"))
             {
                 t.Start();
-                try
-                {
-                    revisionParam.Set(nextRevision);
-                    revisionDateParam.Set(DateClass.Today);
-                    t.Commit();
-                }
-                catch { return; }
+                // A failure reaches the caller, and the uncommitted transaction rolls back when disposed.
+                revisionParam.Set(nextRevision);
+                revisionDateParam.Set(DateClass.Today);
+                t.Commit();
             }
         }
 

@@ -259,7 +259,7 @@ namespace VELDELIA.RevitServices
 
                 case StorageType.Integer:
                     if (rawValue is bool b) return param.Set(b ? 1 : 0);
-                    if (rawValue is int i) return param.Set(i);
+                    if (rawValue is int i) return param.Set(IsYesNo(param) && i != 0 ? 1 : i);
                     var s = rawValue?.ToString()?.Trim() ?? string.Empty;
                     if (IsYesNo(param))
                     {

@@ -58,8 +58,8 @@ namespace VELDELIA.RevitServices
 
         /// <summary>
         /// Does nothing, without any error, if the element is gone, has no parameter of that name,
-        /// or the parameter is read-only; a failed Set leaves the transaction uncommitted, so it is
-        /// rolled back when disposed.
+        /// or the parameter is read-only; a failed Set reaches the caller and leaves the transaction
+        /// uncommitted, so it is rolled back when disposed.
         /// </summary>
         public void WriteYesNoParameter(Document doc, VELDELIARevitView view, string paramName, bool value)
         {
@@ -72,13 +72,9 @@ namespace VELDELIA.RevitServices
             using (var t = new Transaction(doc, "Set " + paramName))
             {
                 t.Start();
-                try
-                {
-                    // Yes/No parameters are stored as integers: 1 is Yes, 0 is No.
-                    param.Set(value ? 1 : 0);
-                    t.Commit();
-                }
-                catch { }
+                // Yes/No parameters are stored as integers: 1 is Yes, 0 is No.
+                param.Set(value ? 1 : 0);
+                t.Commit();
             }
         }
 

@@ -75,7 +75,8 @@ public class CreatePatternTests
     public void Lines_reaching_outside_the_tile_are_dropped()
     {
         var doc = Square(out var uiApp);
-        Pick(uiApp, Draw(doc, "Dash", 0.5, 0.5, 1.5, 0.5), Draw(doc, "Dash", 2, 2, 3, 2));
+        // The third falls to the right from above the tile's top edge.
+        Pick(uiApp, Draw(doc, "Dash", 0.5, 0.5, 1.5, 0.5), Draw(doc, "Dash", 2, 2, 3, 2), Draw(doc, "Dash", 0.2, 1.2, 0.6, 0.8));
 
         CreatePattern(uiApp, doc, "Hatch", 10);
 

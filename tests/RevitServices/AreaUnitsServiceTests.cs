@@ -14,12 +14,12 @@ public class AreaUnitsServiceTests
         DistributedAreaTextParameter = "Distributed text", DistributedText = "Shared", Precision = 1,
     };
 
-    private Area AddArea(AreaScheme scheme, string number, string entrances, double squareMetres)
+    private Area AddArea(AreaScheme scheme, string number, string entrances, double squareMetres, string commons = "")
     {
         var area = new Area(_doc, scheme, UnitUtils.ConvertToInternalUnits(squareMetres, UnitTypeId.SquareMeters));
         area.AddParameter(new Parameter("Number", StorageType.String, number));
         area.AddParameter(new Parameter("Entrances", StorageType.String, entrances));
-        area.AddParameter(new Parameter("Commons", StorageType.String, ""));
+        area.AddParameter(new Parameter("Commons", StorageType.String, commons));
         area.AddParameter(new Parameter("Distributed", StorageType.Double, 0.0));
         area.AddParameter(new Parameter("Distributed text", StorageType.String, ""));
         return area;
@@ -43,6 +43,22 @@ public class AreaUnitsServiceTests
         Assert.Equal((3, 3), (result.AreasProcessed, result.AreasWritten));
         Assert.Equal(new[] { "60m²", "40m²", "Shared", "" }, new[] { a1, a2, entrance, other }.Select(a => a.LookupParameter("Distributed text").AsString()));
         Assert.Equal(60, UnitUtils.ConvertFromInternalUnits(a1.LookupParameter("Distributed").AsDouble(), UnitTypeId.SquareMeters), 6);
+        Assert.Equal(0, entrance.LookupParameter("Distributed").AsDouble());
+    }
+
+    [Fact]
+    public void ACommonRoomPassesItsEntranceShareOnToTheApartmentsAndNotToTheEntrance()
+    {
+        var gross = new AreaScheme(_doc, "Gross");
+        var entrance = AddArea(gross, "E1", "E1", 20, "C1");
+        var a1 = AddArea(gross, "A1", "E1", 50, "C1");
+        var a2 = AddArea(gross, "A2", "E1", 30, "C1");
+        var common = AddArea(gross, "C1", "E1", 10, "C1");
+
+        new AreaUnitsService().DistributeAreas(_doc, _settings);
+
+        // The entrance's 20 goes to A1, A2 and C1; C1's 10 + 20/3 goes to A1 and A2, so the 110 stay 110.
+        Assert.Equal(new[] { "Shared", "65m²", "45m²", "Shared" }, new[] { entrance, a1, a2, common }.Select(a => a.LookupParameter("Distributed text").AsString()));
         Assert.Equal(0, entrance.LookupParameter("Distributed").AsDouble());
     }
 

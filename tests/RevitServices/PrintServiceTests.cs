@@ -67,6 +67,17 @@ public class PrintServiceTests
     }
 
     [Fact]
+    public async Task ASheetWithoutAFileOfItsOwnDoesNotTakeTheFileOfASheetWhoseNameHoldsItsNumber()
+    {
+        new ViewSheet(_doc, "2", "Cover") { IsTemplate = true }; // one Revit cannot print
+        new ViewSheet(_doc, "1", "Level 2");
+
+        var folder = new PrintService(new FileSystemService()).PrintSheets(_doc, await new SheetService().GetAllSheetsWithYesNoAsync(_doc), TestEnvironment.NewFolder(), _options, "Issue", null);
+
+        Assert.Equal(new[] { "1 - Level 2.dwg" }, Files(folder));
+    }
+
+    [Fact]
     public void ADollarInASheetOrViewValueIsInsertedLiterally()
     {
         var sheet = new VELDELIARevitElement.VELDELIARevitSheet { SheetNumber = "A102", SheetName = "Costs $$ 2024" };
