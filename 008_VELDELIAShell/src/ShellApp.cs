@@ -188,10 +188,6 @@ namespace VELDELIA.Shell
                     return;
                 }
 
-                // Remove the version marker so the installed folder doesn't
-                // carry a stray file.
-                try { File.Delete(versionMarker); } catch { /* non-fatal */ }
-
                 string newAppFolder = ShellPaths.AppFolder(newVersion);
                 if (Directory.Exists(newAppFolder))
                 {
@@ -204,6 +200,10 @@ namespace VELDELIA.Shell
                 // The move happens only after the old app folder is gone, because Directory.Move
                 // fails when the destination already exists.
                 Directory.Move(pending, newAppFolder);
+
+                // Remove the version marker so the installed folder doesn't carry a stray file. It
+                // goes only after the move, so a failed move leaves the staged update to be retried.
+                try { File.Delete(Path.Combine(newAppFolder, "__version__")); } catch { /* non-fatal */ }
 
                 // The marker is written to a temporary file and then moved into place, so the
                 // marker itself is never left half-written.

@@ -39,6 +39,22 @@ public class ShellAppTests
     }
 
     [Fact]
+    public void OnStartup_WhenTheStagedUpdateCannotBeMoved_KeepsItForTheNextStartup()
+    {
+        var root = TestEnvironment.NewFolder("install");
+        File.WriteAllText(Path.Combine(root, "current.txt"), "26.05.001");
+        Directory.CreateDirectory(Path.Combine(root, "app-26.05.001"));
+        File.WriteAllText(Path.Combine(root, "app-26.06.019"), "in the way of the move");
+        var pending = Directory.CreateDirectory(Path.Combine(root, "staging", "pending")).FullName;
+        File.WriteAllText(Path.Combine(pending, "__version__"), "26.06.019");
+
+        Start(root);
+
+        Assert.Equal("26.06.019", File.ReadAllText(Path.Combine(pending, "__version__")));
+        Assert.Equal("26.05.001", File.ReadAllText(Path.Combine(root, "current.txt")));
+    }
+
+    [Fact]
     public void OnStartup_WithoutAppFolder_AnswersFailed()
     {
         var root = TestEnvironment.NewFolder("install");
