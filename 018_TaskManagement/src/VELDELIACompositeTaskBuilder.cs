@@ -161,14 +161,14 @@ namespace TaskManagement
                     // wrapped Action is caught here as well.
                     await _action();
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (_onError != null)
                 {
-                    // With no handler set, the exception is swallowed, and the step still counts
-                    // as run and raises Completed.
-                    _onError?.Invoke(ex);
+                    // With a handler set, the handler takes the exception and the step still counts
+                    // as run and raises Completed; with none, the exception goes to the caller.
+                    _onError(ex);
                 }
-                // This is set even after a failure, so ProgressPercentage reports 1.0 for a failed
-                // step too.
+                // This is set even after a handled failure, so ProgressPercentage reports 1.0 for
+                // that step too.
                 _hasRun = true;
                 ProgressChanged?.Invoke(this, new TaskEventArgs(Name, Name, 1.0));
                 Completed?.Invoke(this, new TaskEventArgs(Name, Name, 1.0));

@@ -35,6 +35,8 @@ public class VELDELIATask : ITask
 
             await Task.Delay(1000); // Simulate work
         }
+        // Past the last operation, so Completed reports 1 and the last operation's name.
+        _currentOperationIndex = _operations.Length;
         Completed?.Invoke(this, new TaskEventArgs(
             Name,
             CurrentOperationName,
@@ -42,11 +44,12 @@ public class VELDELIATask : ITask
     }
 
     /// <summary>
-    /// Math.Min keeps the index inside the array.
+    /// Math.Min keeps the index inside the array; a task without operations has no name and is
+    /// complete.
     /// </summary>
     public string CurrentOperationName =>
-        _operations[Math.Min(_currentOperationIndex, _operations.Length - 1)];
+        TotalOperations == 0 ? string.Empty : _operations[Math.Min(_currentOperationIndex, _operations.Length - 1)];
 
     public double ProgressPercentage =>
-        (double)_currentOperationIndex / TotalOperations;
+        TotalOperations == 0 ? 1.0 : (double)_currentOperationIndex / TotalOperations;
 }

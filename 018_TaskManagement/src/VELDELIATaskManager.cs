@@ -23,8 +23,8 @@ public class VELDELIATaskManager : ITaskManager
             StatusChanged?.Invoke(this, FormatProgressMessage(e));
         };
 
-        // The next queued task starts only from this handler, so the queue moves on only when a
-        // task raises Completed.
+        // The next queued task starts from this handler, or from ExecuteNextAsync when a task
+        // fails, so the queue moves on when a task raises Completed or throws.
         task.Completed += async (s, e) =>
         {
             await ExecuteNextAsync();
@@ -53,7 +53,14 @@ public class VELDELIATaskManager : ITaskManager
 
         if (_currentTaskIndex < _tasks.Count)
         {
-            await _tasks[_currentTaskIndex].ExecuteAsync();
+            var task = _tasks[_currentTaskIndex];
+            try { await task.ExecuteAsync(); }
+            catch (Exception ex)
+            {
+                // A failed task raises no Completed, so its failure is reported and the queue moves on here.
+                StatusChanged?.Invoke(this, $"❌ {task.Name}: {ex.Message}");
+                await ExecuteNextAsync();
+            }
         }
         else
         {

@@ -53,6 +53,38 @@ public class TaskManagementTests
     }
 
     [Fact]
+    public async Task Manager_ReportsAFailedStepWithoutAnErrorHandler_AndGoesOnToTheNextTask()
+    {
+        var ran = new List<string>();
+        var status = new List<string>();
+        var done = new TaskCompletionSource();
+        var manager = new VELDELIATaskManager();
+        manager.StatusChanged += (_, s) => status.Add(s);
+        manager.TaskCompleted += (_, _) => done.SetResult();
+
+        manager.AddTask(new VELDELIACompositeTaskBuilder("Export").AddStep("Sheets", () => throw new IOException("disk full")).Build());
+        manager.AddTask(new VELDELIAInlineTaskGroup("Report").Add("Excel", () => { ran.Add("Excel"); return Task.CompletedTask; }));
+        manager.Start();
+        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(new[] { "Excel" }, ran);
+        Assert.Contains("❌ Export: disk full", status);
+    }
+
+    [Fact]
+    public async Task Task_CompletesAtFullProgress_WithOrWithoutOperations()
+    {
+        var completed = new List<(string, double)>();
+        foreach (var task in new[] { new VELDELIATask("Empty", []), new VELDELIATask("One", ["Only"]) })
+        {
+            task.Completed += (_, e) => completed.Add((e.CurrentOperationName, e.ProgressPercentage));
+            await task.ExecuteAsync();
+        }
+
+        Assert.Equal(new[] { ("", 1.0), ("Only", 1.0) }, completed);
+    }
+
+    [Fact]
     public async Task CompositeBuilder_WeightsSteps()
     {
         var progress = new List<double>();
