@@ -291,15 +291,23 @@ namespace Command_QaV_workflow
                         t.Start();
                         foreach( ElementId id in idsInAlternativeDesignOptions )
                         {
-                            Element eleID = doc.GetElement(id);
+                            // An element whose type or name cannot be read is skipped; the others
+                            // are still written.
+                            try
+                            {
+                                Element eleID = doc.GetElement(id);
 
-                            string TypeName = doc.GetElement(eleID.GetTypeId()).Name;
-                            // Spaces around underscores are removed first, so "A _ B" and "A_B"
-                            // split the same way. The limit of 5 keeps any extra underscores in
-                            // the last part: "A_B_C_D_E_F" gives "A","B","C","D","E_F", and
-                            // Oberflaeche gets "E_F". A name without underscores is written whole.
-                            string[] TypeArray = Regex.Replace(TypeName, @"\s*_\s*", "_").Split(new char[] { '_' }, 5);
-                            eleID.LookupParameter("Oberflaeche")?.Set(TypeArray.Last());
+                                string TypeName = doc.GetElement(eleID.GetTypeId()).Name;
+                                // Spaces around underscores are removed first, so "A _ B" and "A_B"
+                                // split the same way. The limit of 5 keeps any extra underscores in
+                                // the last part: "A_B_C_D_E_F" gives "A","B","C","D","E_F", and
+                                // Oberflaeche gets "E_F". A name without underscores is written whole.
+                                string[] TypeArray = Regex.Replace(TypeName, @"\s*_\s*", "_").Split(new char[] { '_' }, 5);
+                                eleID.LookupParameter("Oberflaeche")?.Set(TypeArray.Last());
+                            }
+                            catch
+                            {
+                            }
                         }
                         t.Commit();
                     }
@@ -464,8 +472,8 @@ namespace Command_QaV_workflow
                 }
                 catch( Exception ex )
                 {
-                    // Only a failure of the cleanup transaction is shown to the user, while a
-                    // failure in the set pass is silent.
+                    // A failure of the cleanup transaction is shown to the user, as one of the set
+                    // pass is.
                     ShowTransactionFailed(ex);
                 }
             }
@@ -484,7 +492,11 @@ namespace Command_QaV_workflow
                         if( value == null )
                             continue;
 
-                        Solid srcSolid = GetFirstSolid(source, solidOptions);
+                        // A source whose geometry cannot be read is skipped, so it does not roll back
+                        // the values of the others.
+                        Solid srcSolid;
+                        try { srcSolid = GetFirstSolid(source, solidOptions); }
+                        catch { continue; }
                         if( srcSolid == null )
                             continue;
 
@@ -553,8 +565,11 @@ namespace Command_QaV_workflow
                     }
                     t.Commit();
                 }
-                catch
+                catch( Exception ex )
                 {
+                    // The cleanup is already committed, so a failed set pass leaves the targets
+                    // cleared; the user is told.
+                    ShowTransactionFailed(ex);
                 }
             }
         }
@@ -775,6 +790,9 @@ namespace Command_QaV_workflow
                 {
                     Solid result = BooleanOperationsUtils.ExecuteBooleanOperation(
                         sourceSolid, floorSolid, BooleanOperationsType.Intersect);
+                    // A null result counts as a Boolean failure, so the catch below runs the cube fallback.
+                    if( result == null )
+                        throw new InvalidOperationException("The Boolean intersect gave no result.");
 
                     // Wichtig: result == null bedeutet NICHT automatisch "keine Überlappung" —
                     // BooleanOperationsUtils kann auch bei gültiger Geometrie null liefern.

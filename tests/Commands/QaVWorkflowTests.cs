@@ -83,6 +83,18 @@ public class QaVWorkflowTests
         Assert.Equal(("P", ""), (mostlyInside.LookupParameter("Projektname").AsString(), partlyInside.LookupParameter("Projektname").AsString()));
     }
 
+    [Fact]
+    public void Surface_material_is_written_beside_a_generic_model_that_has_no_type()
+    {
+        var doc = new Document();
+        Targets(RevitDocuments.Element(doc, BuiltInCategory.OST_GenericModel)); // a shape without a type
+        var floor = Floor(doc, new Level(doc, "Level 00", 0), 2, "Decke_Stein");
+
+        new QaVWorkflowService().WriteParameters(doc, new QaVWorkflowParameters { DoSurfaceMaterial = true, IncludeMainModelElements = true });
+
+        Assert.Equal("Stein", floor.LookupParameter("Oberflaeche").AsString());
+    }
+
     /// <summary>The view model as VELDELIABootstrapper registers it and its service. Its commands stay on the plain
     /// factory, which runs them in place: the Revit dispatcher's hop needs WPF.</summary>
     private static QaVWorkflowViewModel Launch(Document doc)
