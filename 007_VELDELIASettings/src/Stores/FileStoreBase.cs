@@ -37,10 +37,11 @@ internal abstract class FileStoreBase
             // A file holding the JSON literal null also yields an empty blob.
             return JsonSerializer.Deserialize<SettingBlob>(json, _jsonOptions) ?? new();
         }
-        catch
+        catch (JsonException)
         {
-            // Corrupt or unreadable file → start empty rather than crash the host.
-            // The next Save will overwrite cleanly.
+            // Corrupt file → start empty rather than crash the host.
+            // The next Save will overwrite cleanly. A file that cannot be read (locked, no access)
+            // throws instead, so a Save does not overwrite the settings it holds.
             return new();
         }
     }
