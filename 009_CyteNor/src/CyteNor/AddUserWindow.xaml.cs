@@ -22,9 +22,9 @@ public partial class AddUserWindow : VELDELIAWindow
         // Nothing happens while any field is invalid, so the dialog stays open with no result set.
         if (UserName.IsValid && Company.IsValid && Email.IsValid)
         {
-            await ViewModel.AddUserToApi();
-            // Set only after the await returns; if AddUserToApi throws, the dialog stays open
+            // Set only after the user was added; if AddUserToApi fails, the dialog stays open
             // without a true result.
+            if (!await ViewModel.AddUserToApi()) return;
             DialogResult = true;
             Close();
         }

@@ -140,7 +140,18 @@ namespace CyteNor
                 }
 
                 downloadedZip = Path.Combine(Path.GetTempPath(), $"VELDELIAInstaller_{Guid.NewGuid():N}.zip");
-                await DownloadWithProgressAsync(result.DownloadUrl, downloadedZip, initial);
+                try
+                {
+                    await DownloadWithProgressAsync(result.DownloadUrl, downloadedZip, initial);
+                }
+                catch (Exception ex)
+                {
+                    if (initial)
+                    {
+                        UpdateStatus.Current.MarkError(ex.Message);
+                    }
+                    return;
+                }
 
                 bool anyStaged = false;
                 foreach (var (year, mode) in yearsToProcess)
