@@ -790,14 +790,14 @@ namespace Command_QaV_workflow
                 {
                     Solid result = BooleanOperationsUtils.ExecuteBooleanOperation(
                         sourceSolid, floorSolid, BooleanOperationsType.Intersect);
-                    // A null result counts as a Boolean failure, so the catch below runs the cube fallback.
-                    if( result == null )
-                        throw new InvalidOperationException("The Boolean intersect gave no result.");
 
                     // Wichtig: result == null bedeutet NICHT automatisch "keine Überlappung" —
                     // BooleanOperationsUtils kann auch bei gültiger Geometrie null liefern.
                     // Daher: Boolean-Fehler löst weiter unten den kubischen Fallback aus.
-                    if( result != null && result.Volume / floorSolid.Volume >= minOverlapRatio )
+                    // A null result counts as a Boolean failure, so the catch below runs the cube fallback.
+                    if( result == null )
+                        throw new InvalidOperationException("The Boolean intersect gave no result.");
+                    if( result.Volume / floorSolid.Volume >= minOverlapRatio )
                         return true;
                 }
                 catch
