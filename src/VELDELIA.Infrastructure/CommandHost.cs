@@ -71,14 +71,14 @@ namespace VELDELIA.Infrastructure
 
                 // Wire settings service BEFORE OnStartupAsync so live-state load-it-back
                 // (sketch check, etc.) sees the values. Thin commands that don't
-                // need settings can ignore it — it's a no-op when _settings is null.
+                // need settings can ignore it — it's a no-op when settings is null.
                 {
-                    var _settings = VELDELIABootstrapper.Get<ISettingsService>();
+                    var settings = VELDELIABootstrapper.Get<ISettingsService>();
                     try
                     {
                         // A failed load or validation is only logged; the window still opens with
                         // default values.
-                        _settings.Load(doc, viewModel);
+                        settings.Load(doc, viewModel);
                         viewModel.ValidateSettings(doc);
                     }
                     catch (Exception ex) { Console.WriteLine($"⚠️ Settings load failed for {vmType.Name}: {ex.Message}"); }
