@@ -14,44 +14,44 @@ public class VELDELIAMultiView : VELDELIASplitBase
     /// already exist when a Configure method runs. A layout value with no matching case leaves the
     /// base setup untouched.
     /// </summary>
-    public VELDELIAMultiView( FABAstylespublic.MultiPanelLayout layout )
+    public VELDELIAMultiView( FABAstyles.MultiPanelLayout layout )
         : base( IsHorizontal(layout) )
     {
         switch ( layout )
         {    
-            case FABAstylespublic.MultiPanelLayout.SinglePanel:
+            case FABAstyles.MultiPanelLayout.SinglePanel:
                 Configure_SinglePanel();
                 break;
             
-            case FABAstylespublic.MultiPanelLayout.TwoPanels_Horizontal:
+            case FABAstyles.MultiPanelLayout.TwoPanels_Horizontal:
                 Configure_TwoPanelsHorizontal();
                 break;
             
-            case FABAstylespublic.MultiPanelLayout.TwoPanels_Vertical:
+            case FABAstyles.MultiPanelLayout.TwoPanels_Vertical:
                 Configure_TwoPanelsVertical();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.OneUp_TwoDown:
+            case FABAstyles.MultiPanelLayout.OneUp_TwoDown:
                 Configure_OneUp_TwoDown();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.TwoUp_OneDown:
+            case FABAstyles.MultiPanelLayout.TwoUp_OneDown:
                 Configure_TwoUp_OneDown();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.OneLeft_TwoRight:
+            case FABAstyles.MultiPanelLayout.OneLeft_TwoRight:
                 Configure_OneLeft_TwoRight();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.TwoLeft_OneRight:
+            case FABAstyles.MultiPanelLayout.TwoLeft_OneRight:
                 Configure_TwoLeft_OneRight();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.TwoUp_TwoDown:
+            case FABAstyles.MultiPanelLayout.TwoUp_TwoDown:
                 Configure_TwoUp_TwoDown();
                 break;
 
-            case FABAstylespublic.MultiPanelLayout.TwoLeft_TwoRight:
+            case FABAstyles.MultiPanelLayout.TwoLeft_TwoRight:
                 Configure_TwoLeft_TwoRight();
                 break;
         }
@@ -61,12 +61,12 @@ public class VELDELIAMultiView : VELDELIASplitBase
     /// True for layouts whose main division runs left to right, so the base builds columns instead
     /// of rows.
     /// </summary>
-    private static bool IsHorizontal( FABAstylespublic.MultiPanelLayout layout )
+    private static bool IsHorizontal( FABAstyles.MultiPanelLayout layout )
     {
-        return layout == FABAstylespublic.MultiPanelLayout.TwoPanels_Horizontal ||
-            layout == FABAstylespublic.MultiPanelLayout.OneLeft_TwoRight ||
-            layout == FABAstylespublic.MultiPanelLayout.TwoLeft_OneRight ||
-            layout == FABAstylespublic.MultiPanelLayout.TwoLeft_TwoRight;
+        return layout == FABAstyles.MultiPanelLayout.TwoPanels_Horizontal ||
+            layout == FABAstyles.MultiPanelLayout.OneLeft_TwoRight ||
+            layout == FABAstyles.MultiPanelLayout.TwoLeft_OneRight ||
+            layout == FABAstyles.MultiPanelLayout.TwoLeft_TwoRight;
     }
 
     /// <summary>

@@ -31,19 +31,3 @@ namespace FABAstyles
             : new GridSplitter { Height = 5, HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Center };
     }
 }
-
-namespace FABAstylespublic
-{
-    public enum MultiPanelLayout
-    {
-        SinglePanel,
-        TwoPanels_Horizontal,
-        TwoPanels_Vertical,
-        OneUp_TwoDown,
-        TwoUp_OneDown,
-        OneLeft_TwoRight,
-        TwoLeft_OneRight,
-        TwoUp_TwoDown,
-        TwoLeft_TwoRight,
-    }
-}
