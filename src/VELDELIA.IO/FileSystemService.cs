@@ -103,8 +103,6 @@ public class FileSystemService : IFileSystemService
             label = label.Replace(invalid, '_');
         }
 
-        // Trimming runs after replacement, so a label of only spaces becomes empty and leaves a
-        // double space in the folder name.
         return label.Trim();
     }
 }
