@@ -100,7 +100,6 @@ namespace TaskManagement
             // not share run state.
             var inlineTasks = _steps
                 .Select(s => new VELDELIAWeightedInlineTask(s.Label, s.Action, s.Weight, s.OnError))
-                .Cast<ITask>()
                 .ToList();
             return new VELDELIATaskGroup(_name, inlineTasks);
         }
