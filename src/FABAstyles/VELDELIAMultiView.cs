@@ -14,44 +14,44 @@ public class VELDELIAMultiView : VELDELIASplitBase
     /// already exist when a Configure method runs. A layout value with no matching case leaves the
     /// base setup untouched.
     /// </summary>
-    public VELDELIAMultiView( FABAstyles.MultiPanelLayout layout )
+    public VELDELIAMultiView( MultiPanelLayout layout )
         : base( IsHorizontal(layout) )
     {
         switch ( layout )
         {    
-            case FABAstyles.MultiPanelLayout.SinglePanel:
+            case MultiPanelLayout.SinglePanel:
                 Configure_SinglePanel();
                 break;
             
-            case FABAstyles.MultiPanelLayout.TwoPanels_Horizontal:
+            case MultiPanelLayout.TwoPanels_Horizontal:
                 Configure_TwoPanelsHorizontal();
                 break;
             
-            case FABAstyles.MultiPanelLayout.TwoPanels_Vertical:
+            case MultiPanelLayout.TwoPanels_Vertical:
                 Configure_TwoPanelsVertical();
                 break;
 
-            case FABAstyles.MultiPanelLayout.OneUp_TwoDown:
+            case MultiPanelLayout.OneUp_TwoDown:
                 Configure_OneUp_TwoDown();
                 break;
 
-            case FABAstyles.MultiPanelLayout.TwoUp_OneDown:
+            case MultiPanelLayout.TwoUp_OneDown:
                 Configure_TwoUp_OneDown();
                 break;
 
-            case FABAstyles.MultiPanelLayout.OneLeft_TwoRight:
+            case MultiPanelLayout.OneLeft_TwoRight:
                 Configure_OneLeft_TwoRight();
                 break;
 
-            case FABAstyles.MultiPanelLayout.TwoLeft_OneRight:
+            case MultiPanelLayout.TwoLeft_OneRight:
                 Configure_TwoLeft_OneRight();
                 break;
 
-            case FABAstyles.MultiPanelLayout.TwoUp_TwoDown:
+            case MultiPanelLayout.TwoUp_TwoDown:
                 Configure_TwoUp_TwoDown();
                 break;
 
-            case FABAstyles.MultiPanelLayout.TwoLeft_TwoRight:
+            case MultiPanelLayout.TwoLeft_TwoRight:
                 Configure_TwoLeft_TwoRight();
                 break;
         }
@@ -61,12 +61,12 @@ public class VELDELIAMultiView : VELDELIASplitBase
     /// True for layouts whose main division runs left to right, so the base builds columns instead
     /// of rows.
     /// </summary>
-    private static bool IsHorizontal( FABAstyles.MultiPanelLayout layout )
+    private static bool IsHorizontal( MultiPanelLayout layout )
     {
-        return layout == FABAstyles.MultiPanelLayout.TwoPanels_Horizontal ||
-            layout == FABAstyles.MultiPanelLayout.OneLeft_TwoRight ||
-            layout == FABAstyles.MultiPanelLayout.TwoLeft_OneRight ||
-            layout == FABAstyles.MultiPanelLayout.TwoLeft_TwoRight;
+        return layout == MultiPanelLayout.TwoPanels_Horizontal ||
+            layout == MultiPanelLayout.OneLeft_TwoRight ||
+            layout == MultiPanelLayout.TwoLeft_OneRight ||
+            layout == MultiPanelLayout.TwoLeft_TwoRight;
     }
 
     /// <summary>
