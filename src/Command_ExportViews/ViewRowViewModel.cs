@@ -16,7 +16,7 @@ namespace Command_ExportViews
         public Action<VELDELIARevitView, string, bool> WriteAction { get; set; }
 
 
-        public string ViewName => ((VELDELIARevitElement.VELDELIARevitElement)View).Name;
+        public string ViewName => View.Name;
         public string ViewType => View.ViewType;
         public string Scale => View.Scale;
       
@@ -37,7 +37,7 @@ namespace Command_ExportViews
                     WriteAction?.Invoke(View, _listName, value);
 
                     // 2. Update Live Revit Element
-                    if (((VELDELIARevitElement.VELDELIARevitElement)View).YesNoParameters.TryGetValue(_listName, out var param))
+                    if (View.YesNoParameters.TryGetValue(_listName, out var param))
                     {
                         // Yes/no flags take 1 or 0. A view with no flag named after this list is
                         // left unchanged.
