@@ -34,8 +34,7 @@ public class Command_ExportViews : IExternalCommand
     {
         try
         {
-            var host = VELDELIABootstrapper.Get<ICommandHost>();
-            await host.Launch<ExportViewsViewModel>(uiApp, doc).ConfigureAwait(true);
+            await VELDELIABootstrapper.Get<ICommandHost>().Launch<ExportViewsViewModel>(uiApp, doc).ConfigureAwait(true);
         }
         catch (Exception ex)
         {
