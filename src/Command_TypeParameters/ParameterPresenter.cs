@@ -38,10 +38,10 @@ namespace Command_TypeParameters
             // Storage type is compared by name, ignoring case, against the Revit enum text.
             if (string.Equals(parameter.StorageType, StorageType.Double.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                // The formatter converts display units to the internal value, named feet here.
-                if (_formatter.TryParse(_doc, parameter, input, out var feet))
+                // The formatter converts display units to the internal value.
+                if (_formatter.TryParse(_doc, parameter, input, out var parsedValue))
                 {
-                    internalValue = feet;
+                    internalValue = parsedValue;
                     return true;
                 }
                 internalValue = 0.0;
