@@ -161,7 +161,7 @@ public class SettingsService : ISettingsService
     /// True when the caller's context (presence of a document) supports the scope.
     /// User scope always applies; Project and UserProject need a document.
     /// </summary>
-    private static bool CanLoadInContext(SettingScope scope, Autodesk.Revit.DB.Document? doc) => scope switch
+    private static bool AppliesInContext(SettingScope scope, Autodesk.Revit.DB.Document? doc) => scope switch
     {
         SettingScope.User => true,
         SettingScope.Project => doc is not null,
@@ -204,7 +204,7 @@ public class SettingsService : ISettingsService
     {
         foreach (var entry in CollectEntries(target))
         {
-            if (!CanLoadInContext(entry.Scope, doc)) continue;
+            if (!AppliesInContext(entry.Scope, doc)) continue;
 
             // Null means the key is absent from the store, so the property keeps its current
             // value.
@@ -240,7 +240,7 @@ public class SettingsService : ISettingsService
         {
             // Without a document Project and UserProject entries are neither serialized nor
             // written nor announced.
-            if (!CanLoadInContext(entry.Scope, doc)) continue;
+            if (!AppliesInContext(entry.Scope, doc)) continue;
 
             // Serialization errors are not caught here and stop the whole save before any store is
             // written.
@@ -263,7 +263,7 @@ public class SettingsService : ISettingsService
         {
             // Same filter as the write loop, so no event is raised for a value that was not
             // stored.
-            if (!CanLoadInContext(entry.Scope, doc)) continue;
+            if (!AppliesInContext(entry.Scope, doc)) continue;
             // NewValue is read again from the owner, so it reflects any change made by an earlier
             // handler.
             SettingsChanged?.Invoke(this, new SettingsChangedEventArgs
