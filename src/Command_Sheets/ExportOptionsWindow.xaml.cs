@@ -24,15 +24,3 @@ public partial class ExportOptionsWindow : VELDELIAWindow
 
     private void Close_Click(object sender, RoutedEventArgs e) => Close();
 }
-
-public partial class MaintenanceConfigWindow : VELDELIAWindow
-{
-    public MaintenanceConfigWindow(SheetMaintenanceSettings settings)
-    {
-        InitializeComponent();
-        // Edits change the passed maintenance settings directly.
-        ContentPresenterDataContext = settings;
-    }
-
-    private void Close_Click(object sender, RoutedEventArgs e) => Close();
-}
