@@ -70,8 +70,8 @@ public class DrawingListViewModel : TaskBoundCommandedViewModel, IRegisterAsView
     public IEnumerable<VELDELIARevitSheet> SheetsForExport
         => FilteredSheets.Where(r => r.IsSelected).Select(r => r.Sheet);
 
-    public DrawingListViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactory)
-        : base(taskManager, commandFactory) { }
+    public DrawingListViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactoryFactory)
+        : base(taskManager, commandFactoryFactory) { }
 
     public void LoadSheets(List<VELDELIARevitSheet> allSheets)
     {

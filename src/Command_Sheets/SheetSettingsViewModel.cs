@@ -318,8 +318,8 @@ public class SheetSettingsViewModel : TaskBoundCommandedViewModel, IRegisterAsVi
     private string _drawingListPaperSize     = "A4";
     private string _drawingListOrientation   = "Landscape";
 
-    public SheetSettingsViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactory)
-        : base(taskManager, commandFactory) { }
+    public SheetSettingsViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactoryFactory)
+        : base(taskManager, commandFactoryFactory) { }
 
     /// <summary>
     /// Builds a new options object from the current values on each call, so later edits do not
