@@ -84,8 +84,8 @@ namespace Command_ExportViews
 
         public ViewListViewModel(
             ITaskManager taskManager,
-            ICommandFactoryFactory commandFactory
-        ) : base(taskManager, commandFactory) { }
+            ICommandFactoryFactory commandFactoryFactory
+        ) : base(taskManager, commandFactoryFactory) { }
 
         /// <summary>
         /// Null until SetWriteAction runs, so rows built before then carry a null write action.

@@ -45,8 +45,8 @@ public class ViewSettingsViewModel : TaskBoundCommandedViewModel, IRegisterAsVie
     private bool   _dwgHideReferencePlanes          = true;
     private bool   _dwgHideUnreferencedViewTags     = false;
 
-    public ViewSettingsViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactory)
-        : base(taskManager, commandFactory) { }
+    public ViewSettingsViewModel(ITaskManager taskManager, ICommandFactoryFactory commandFactoryFactory)
+        : base(taskManager, commandFactoryFactory) { }
 
     [VELDELIASetting(SettingScope.User)]
     public string OutputFolder
