@@ -23,7 +23,7 @@ namespace Command_QaV_workflow
 
         public void WriteParameters(Document doc, QaVWorkflowParameters p)
         {
-            var pointsCat = new ElementMulticategoryFilter(
+            var analyzedCategoryFilter = new ElementMulticategoryFilter(
                 new List<BuiltInCategory>
                 {
                     BuiltInCategory.OST_Floors,
@@ -34,27 +34,27 @@ namespace Command_QaV_workflow
                     BuiltInCategory.OST_SpecialityEquipment
                 });
 
-            var designOptions = new FilteredElementCollector(doc)
+            var designOptionSets = new FilteredElementCollector(doc)
                 .OfCategory(BuiltInCategory.OST_DesignOptionSets)
                 .WhereElementIsNotElementType();
 
             ICollection<ElementId> idsInAlternativeDesignOptions = new List<ElementId>();
             var designOptionsCatFilter = new ElementCategoryFilter(BuiltInCategory.OST_DesignOptions);
 
-            foreach( Autodesk.Revit.DB.Element designOption in designOptions )
+            foreach( Autodesk.Revit.DB.Element designOptionSet in designOptionSets )
             {
                 // The dependents of each option set are searched for DesignOption elements, and
                 // their members in the analyzed categories become targets.
-                ICollection<ElementId> ddd = designOption.GetDependentElements(designOptionsCatFilter);
-                foreach( ElementId ID in ddd )  // DesignOption(s) may contain PromotedDependencies of each DesignOption. We check whether it contains DesignOption elements
+                ICollection<ElementId> dependentOptionIds = designOptionSet.GetDependentElements(designOptionsCatFilter);
+                foreach( ElementId dependentId in dependentOptionIds )  // DesignOption(s) may contain PromotedDependencies of each DesignOption. We check whether it contains DesignOption elements
                 {
-                    Element designOptionElement = doc.GetElement(ID);
+                    Element designOptionElement = doc.GetElement(dependentId);
                     if( designOptionElement is DesignOption )
                     {
                         // Store ID of dependent elements of DesignOption element (when they are in the list of model categories we want to analyze)
-                        foreach( ElementId HOSTID in designOptionElement.GetDependentElements(pointsCat) )
+                        foreach( ElementId memberId in designOptionElement.GetDependentElements(analyzedCategoryFilter) )
                         {
-                            idsInAlternativeDesignOptions.Add(HOSTID);
+                            idsInAlternativeDesignOptions.Add(memberId);
                         }                           
                     }
                 }
@@ -64,7 +64,7 @@ namespace Command_QaV_workflow
             if( p.IncludeMainModelElements )
             {
                 var mainModelElements = new FilteredElementCollector(doc)
-                    .WherePasses(pointsCat)
+                    .WherePasses(analyzedCategoryFilter)
                     .WhereElementIsNotElementType()
                     .Select(e => e.Id);
 
