@@ -38,7 +38,7 @@ namespace Command_QaV_workflow
                 .OfCategory(BuiltInCategory.OST_DesignOptionSets)
                 .WhereElementIsNotElementType();
 
-            ICollection<ElementId> idsInAlternativeDesignOptions = new List<ElementId>();
+            ICollection<ElementId> targetIds = new List<ElementId>();
             var designOptionsCatFilter = new ElementCategoryFilter(BuiltInCategory.OST_DesignOptions);
 
             foreach( Autodesk.Revit.DB.Element designOptionSet in designOptionSets )
@@ -54,7 +54,7 @@ namespace Command_QaV_workflow
                         // Store ID of dependent elements of DesignOption element (when they are in the list of model categories we want to analyze)
                         foreach( ElementId memberId in designOptionElement.GetDependentElements(analyzedCategoryFilter) )
                         {
-                            idsInAlternativeDesignOptions.Add(memberId);
+                            targetIds.Add(memberId);
                         }                           
                     }
                 }
@@ -68,28 +68,28 @@ namespace Command_QaV_workflow
                     .WhereElementIsNotElementType()
                     .Select(e => e.Id);
 
-                var set = new HashSet<ElementId>(idsInAlternativeDesignOptions);
+                var set = new HashSet<ElementId>(targetIds);
                 foreach( var id in mainModelElements )
                     set.Add(id);
-                idsInAlternativeDesignOptions = set.ToList();
+                targetIds = set.ToList();
             }
 
-            var levelAreaObjecte = new FilteredElementCollector(doc)
+            var rooms = new FilteredElementCollector(doc)
                 .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Rooms))
                 .WhereElementIsNotElementType()
                 .OfType<Room>()
                 .ToList();              
-            var allElements = new FilteredElementCollector(doc)
+            var nurseCallDevices = new FilteredElementCollector(doc)
                 .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_NurseCallDevices))
                 .WhereElementIsNotElementType()
                 .ToList();
 
             // All four source groups are nurse-call devices, told apart only by their exact
             // Comments text.
-            var realizationFaces = allElements.Where(e => e.LookupParameter("Comments")?.AsString() == "Realisierungsabschnitt").ToList();
-            var plotRatios       = allElements.Where(e => e.LookupParameter("Comments")?.AsString() == "Teilquartier").ToList();
-            var streetNames      = allElements.Where(e => e.LookupParameter("Comments")?.AsString() == "Strassenname").ToList();
-            var projectNames     = allElements.Where(e => e.LookupParameter("Comments")?.AsString() == "Projektname").ToList();
+            var realizationSources = nurseCallDevices.Where(e => e.LookupParameter("Comments")?.AsString() == "Realisierungsabschnitt").ToList();
+            var subQuarterSources  = nurseCallDevices.Where(e => e.LookupParameter("Comments")?.AsString() == "Teilquartier").ToList();
+            var streetNameSources  = nurseCallDevices.Where(e => e.LookupParameter("Comments")?.AsString() == "Strassenname").ToList();
+            var projectNameSources = nurseCallDevices.Where(e => e.LookupParameter("Comments")?.AsString() == "Projektname").ToList();
 
             // Assimilate merges all the transactions below into one undo step.
             using var tg = new TransactionGroup(doc, "WriteParameters");
@@ -103,7 +103,7 @@ namespace Command_QaV_workflow
                     try
                     {
                         t.Start();
-                        foreach( ElementId id in idsInAlternativeDesignOptions )
+                        foreach( ElementId id in targetIds )
                         {
                             Element eleID = doc.GetElement(id);
 
@@ -185,7 +185,7 @@ namespace Command_QaV_workflow
                             bool haveInside = false;
                             if( insertionPoint != null )
                             {
-                                foreach( Room curRoom in levelAreaObjecte )
+                                foreach( Room curRoom in rooms )
                                 {
                                     // Only the first room that contains the point is used, even if
                                     // rooms overlap.
@@ -221,32 +221,32 @@ namespace Command_QaV_workflow
                     doc,
                     "Realisierungsabschnitt",
                     "Write Realisierungsabschnitt",
-                    realizationFaces,
-                    idsInAlternativeDesignOptions);
+                    realizationSources,
+                    targetIds);
 
             if( p.DoProjektName )
                 TransferParameterToIntersectingElements(
                     doc,
                     "Projektname",
                     "Write Projektname",
-                    projectNames,
-                    idsInAlternativeDesignOptions);
+                    projectNameSources,
+                    targetIds);
 
             if( p.DoTeilQuartier )
                 TransferParameterToIntersectingElements(
                     doc,
                     "Teilquartier",
                     "Write Teilquartier",
-                    plotRatios,
-                    idsInAlternativeDesignOptions);
+                    subQuarterSources,
+                    targetIds);
 
             if( p.DoStrassenname )
                 TransferParameterToIntersectingElements(
                     doc,
                     "Strassenname",
                     "Write Strassenname",
-                    streetNames,
-                    idsInAlternativeDesignOptions);
+                    streetNameSources,
+                    targetIds);
 
             if( p.WriteProjectedArea )
             {
@@ -289,7 +289,7 @@ namespace Command_QaV_workflow
                     try
                     {
                         t.Start();
-                        foreach( ElementId id in idsInAlternativeDesignOptions )
+                        foreach( ElementId id in targetIds )
                         {
                             // An element whose type or name cannot be read is skipped; the others
                             // are still written.
@@ -318,7 +318,7 @@ namespace Command_QaV_workflow
             // Optional: nursecall areas
             if( p.DoAreaOnNurseCall )
             {
-                foreach( Element ele in allElements )
+                foreach( Element ele in nurseCallDevices )
                 {
                     // Each element gets its own transaction, so a failure on one element rolls
                     // back only that element's write.
