@@ -105,11 +105,11 @@ namespace Command_QaV_workflow
                         t.Start();
                         foreach( ElementId id in targetIds )
                         {
-                            Element eleID = doc.GetElement(id);
+                            Element element = doc.GetElement(id);
 
                             XYZ insertionPoint = null;
 
-                            if( eleID is FamilyInstance fi )
+                            if( element is FamilyInstance fi )
                             {
                                 if( fi.Location is LocationPoint locPoint )
                                 {
@@ -126,7 +126,7 @@ namespace Command_QaV_workflow
                                     // Elements that are neither family instances nor floors are
                                     // skipped completely, so their Baufeld and Flaechenkategorie
                                     // stay unchanged.
-                                    if( !(eleID is Floor floor) )
+                                    if( !(element is Floor floor) )
                                         continue;
 
                                     var validCenterPoints = new List<XYZ>();
@@ -191,7 +191,7 @@ namespace Command_QaV_workflow
                                     // rooms overlap.
                                     if( curRoom.IsPointInRoom(insertionPoint) )
                                     {
-                                        eleID.LookupParameter("Baufeld")?.Set(curRoom.LookupParameter("Baufeld")?.AsString() ?? "");
+                                        element.LookupParameter("Baufeld")?.Set(curRoom.LookupParameter("Baufeld")?.AsString() ?? "");
                                         haveInside = true;
                                         break;
                                     }
@@ -202,11 +202,11 @@ namespace Command_QaV_workflow
                             // room means the Baufeld is cleared and the category set to
                             // Oeffentlich.
                             if( haveInside )
-                                eleID.LookupParameter("Flaechenkategorie")?.Set("Privat");
+                                element.LookupParameter("Flaechenkategorie")?.Set("Privat");
                             else
                             {
-                                eleID.LookupParameter("Baufeld")?.Set("");
-                                eleID.LookupParameter("Flaechenkategorie")?.Set("Oeffentlich");
+                                element.LookupParameter("Baufeld")?.Set("");
+                                element.LookupParameter("Flaechenkategorie")?.Set("Oeffentlich");
                             }
                         }
                         t.Commit();
@@ -250,7 +250,7 @@ namespace Command_QaV_workflow
 
             if( p.WriteProjectedArea )
             {
-                var floorsById = new FilteredElementCollector(doc)
+                var floors = new FilteredElementCollector(doc)
                     .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Floors))
                     .WhereElementIsNotElementType()
                     .ToList();
@@ -259,7 +259,7 @@ namespace Command_QaV_workflow
                     try
                     {
                         t.Start();
-                        foreach( Element floor in floorsById )
+                        foreach( Element floor in floors )
                         {
                             try
                             {
@@ -295,15 +295,15 @@ namespace Command_QaV_workflow
                             // are still written.
                             try
                             {
-                                Element eleID = doc.GetElement(id);
+                                Element element = doc.GetElement(id);
 
-                                string TypeName = doc.GetElement(eleID.GetTypeId()).Name;
+                                string TypeName = doc.GetElement(element.GetTypeId()).Name;
                                 // Spaces around underscores are removed first, so "A _ B" and "A_B"
                                 // split the same way. The limit of 5 keeps any extra underscores in
                                 // the last part: "A_B_C_D_E_F" gives "A","B","C","D","E_F", and
                                 // Oberflaeche gets "E_F". A name without underscores is written whole.
                                 string[] TypeArray = Regex.Replace(TypeName, @"\s*_\s*", "_").Split(new char[] { '_' }, 5);
-                                eleID.LookupParameter("Oberflaeche")?.Set(TypeArray.Last());
+                                element.LookupParameter("Oberflaeche")?.Set(TypeArray.Last());
                             }
                             catch
                             {
@@ -349,7 +349,7 @@ namespace Command_QaV_workflow
             if( p.ResetFloors )
             {
                 // Slab shapes are reset only after the transfers have run on the unreset geometry.
-                var floorsById = new FilteredElementCollector(doc)
+                var floors = new FilteredElementCollector(doc)
                     .WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Floors))
                     .WhereElementIsNotElementType()
                     .OfType<Floor>()
@@ -360,7 +360,7 @@ namespace Command_QaV_workflow
                     try
                     {
                         t.Start();
-                        foreach( Floor floor in floorsById )
+                        foreach( Floor floor in floors )
                             floor.GetSlabShapeEditor()?.ResetSlabShape();
                         t.Commit();
                     }
