@@ -804,15 +804,15 @@ namespace Command_QaV_workflow
                 {
                     // Boolean-Fehler: kubischer Fallback über die Oberseite,
                     // ggf. über den Bounding-Box-Mittelpunkt.
-                    bool _;
+                    bool topFaceWasUsable;
                     // The out flag says whether a top-face center point was found. Only when none
                     // was found does the bounding-box fallback run. A usable center whose cube
                     // misses the source ends the fallback with no hit.
                     if( TryTopFaceCenterCubeIntersection(
-                            sourceSolid, floorElement, fallbackCubeSize, out _) )
+                            sourceSolid, floorElement, fallbackCubeSize, out topFaceWasUsable) )
                         return true;
 
-                    if( !_ && TryBoundingBoxCenterCubeIntersection(sourceSolid, floorElement, fallbackCubeSize) )
+                    if( !topFaceWasUsable && TryBoundingBoxCenterCubeIntersection(sourceSolid, floorElement, fallbackCubeSize) )
                         return true;
                 }
             }
