@@ -34,8 +34,7 @@ namespace Command_CreatePattern
         {
             try
             {
-                var host = VELDELIABootstrapper.Get<ICommandHost>();
-                await host.Launch<CreatePatternViewModel>(uiApp, doc);
+                await VELDELIABootstrapper.Get<ICommandHost>().Launch<CreatePatternViewModel>(uiApp, doc);
             }
             catch (Exception ex)
             {
