@@ -46,7 +46,7 @@ namespace CyteNor
 
             DynamicAssemblyLoader.LoadRevitAssemblies(_revitVersion);
 
-            uiCtrlApp.Idling += a_Idling;
+            uiCtrlApp.Idling += OnIdling;
 
             return Result.Succeeded;
         }
@@ -77,10 +77,10 @@ namespace CyteNor
         private List<PushButton> _ribbonButtons = new();
         private List<RibbonPanel> _ribbonPanels = new();
 
-        void a_Idling(object sender, IdlingEventArgs e)
+        void OnIdling(object sender, IdlingEventArgs e)
         {
             //Need to unsubscribe from Idling event, because otherwise function will be excecuted all the time, as long as revit gui is in idle
-            _cachedUiCtrlApp.Idling -= a_Idling;
+            _cachedUiCtrlApp.Idling -= OnIdling;
 
             // Cache the UI application reference for later use
             _cachedUIapp = sender as UIApplication;

@@ -14,8 +14,8 @@ using VersionHandling;
 namespace FABAtool.Tests;
 
 /// <summary>
-/// CyteNor's startup on the paths that name no WPF type: App's user, licence and ribbon steps are called as a_Idling
-/// calls them (a_Idling itself opens the splash first).
+/// CyteNor's startup on the paths that name no WPF type: App's user, licence and ribbon steps are called as OnIdling
+/// calls them (OnIdling itself opens the splash first).
 /// </summary>
 public class CyteNorTests
 {
@@ -52,7 +52,7 @@ public class CyteNorTests
         App._revitVersion = "2024";
         var user = new User();
 
-        // a_Idling's order: the splash is shown for the new user, then the details are retrieved.
+        // OnIdling's order: the splash is shown for the new user, then the details are retrieved.
         var splash = new StartUpViewModel(user, NullCommandFactory.Instance);
         Call(new App(), "RetrieveExistingUserDetailsSync", "grace", user);
 
@@ -89,7 +89,7 @@ public class CyteNorTests
         var user = new User();
         Call(new App(), "RetrieveExistingUserDetailsSync", "nobody", user);
 
-        // a_Idling's rule (no debugger attached): public, or the tool code is among the user's allowed ones.
+        // OnIdling's rule (no debugger attached): public, or the tool code is among the user's allowed ones.
         var registered = found.Where(c => c.Value.AccessLevel == EAccessLevel.Public || user.AllowedToolCodes.Contains(c.Value.ToolCode));
 
         Assert.Equal(ExpectedCommands.OrderBy(c => c.Key),
