@@ -53,16 +53,16 @@ namespace CyteNor
 
         private bool ShowAddUserPopup(User user)
         {
-            AddUserWindow test = new AddUserWindow(user);
+            AddUserWindow addUserWindow = new AddUserWindow(user);
 
             // Zeige das Fenster als Dialog
-            bool? result = test.ShowDialog();
+            bool? result = addUserWindow.ShowDialog();
 
             if (result == true)
             {
-                user.UserName = test.GetUser().UserName;
-                user.Company = test.GetUser().Company;
-                user.Email = test.GetUser().Email;
+                user.UserName = addUserWindow.GetUser().UserName;
+                user.Company = addUserWindow.GetUser().Company;
+                user.Email = addUserWindow.GetUser().Email;
 
                 return true;
             }
