@@ -17,7 +17,7 @@ public partial class AddUserWindow : VELDELIAWindow
 	}
 	public User GetUser() => ViewModel.User; 
 
-	private async void Button_Click(object sender, RoutedEventArgs e)
+	private async void AddButton_Click(object sender, RoutedEventArgs e)
 	{
         // Nothing happens while any field is invalid, so the dialog stays open with no result set.
         if (UserName.IsValid && Company.IsValid && Email.IsValid)
@@ -30,7 +30,7 @@ public partial class AddUserWindow : VELDELIAWindow
         }
     }
 
-    private void Click_cancel(object sender, RoutedEventArgs e)
+    private void CancelButton_Click(object sender, RoutedEventArgs e)
     {
         this.Close();
     }
