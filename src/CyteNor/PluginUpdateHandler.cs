@@ -30,7 +30,7 @@ namespace CyteNor
         private static readonly HashSet<string> ShippedYears = new HashSet<string>(StringComparer.Ordinal) { "2025", "2026" };
 
         private static Timer _preFetchTimer;
-        private static UIApplication _hostedApp;
+        private static UIApplication _uiApp;
         private static bool _manualCheckHandlerWired;
 
         private enum YearMode
@@ -65,7 +65,7 @@ namespace CyteNor
         /// </summary>
         public static async Task RunUpdateCheck(UIApplication uiApp)
         {
-            _hostedApp = uiApp;
+            _uiApp = uiApp;
 
             if (!_manualCheckHandlerWired)
             {
@@ -87,7 +87,7 @@ namespace CyteNor
 
         private static async Task RunCheckOnce(bool initial)
         {
-            if (_hostedApp == null) return;
+            if (_uiApp == null) return;
 
             if (initial)
             {
@@ -117,7 +117,7 @@ namespace CyteNor
                 return;
             }
 
-            string runningYear = _hostedApp.Application.VersionNumber;
+            string runningYear = _uiApp.Application.VersionNumber;
 
             PruneStaleYearFolders();
 
