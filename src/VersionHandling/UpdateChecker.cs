@@ -103,11 +103,11 @@ namespace VersionHandling
                 // The first differing segment decides, so "V26.07.001" is newer than "V26.06.019"
                 // (month 7 > 6) even though its build is lower. Equal versions return false, and
                 // any segments after the third are ignored.
-                int[] o = ParseTriplet(onlineVersion);
-                int[] l = ParseTriplet(localVersion);
-                if (o[0] != l[0]) return o[0] > l[0];
-                if (o[1] != l[1]) return o[1] > l[1];
-                return o[2] > l[2];
+                int[] online = ParseTriplet(onlineVersion);
+                int[] local = ParseTriplet(localVersion);
+                if (online[0] != local[0]) return online[0] > local[0];
+                if (online[1] != local[1]) return online[1] > local[1];
+                return online[2] > local[2];
             }
             catch
             {
@@ -121,11 +121,11 @@ namespace VersionHandling
             string s = raw.Trim();
             // Only one leading "v" or "V" is removed before splitting on dots.
             if (s.StartsWith("v", StringComparison.OrdinalIgnoreCase)) s = s.Substring(1);
-            string[] p = s.Split('.');
-            if (p.Length < 3) throw new FormatException($"version '{raw}' is not in YEAR.MONTH.BUILD form");
+            string[] parts = s.Split('.');
+            if (parts.Length < 3) throw new FormatException($"version '{raw}' is not in YEAR.MONTH.BUILD form");
             // int.Parse throws on a segment like "019-beta". IsNewerVersion turns that into false,
             // so such a manifest never reports an update.
-            return new[] { int.Parse(p[0]), int.Parse(p[1]), int.Parse(p[2]) };
+            return new[] { int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]) };
         }
     }
 
