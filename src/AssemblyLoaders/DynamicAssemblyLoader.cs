@@ -19,10 +19,10 @@ public static class DynamicAssemblyLoader
             string secondAssemblyPath = System.IO.Path.Combine(directory, "RevitAPIUI.dll");
 
             // Load both assemblies
-            var firstAssembly = System.Reflection.Assembly.LoadFrom(firstAssemblyPath);
+            System.Reflection.Assembly.LoadFrom(firstAssemblyPath);
             // LoadFrom throws if either file is missing, so the first assembly can already be
             // loaded when the second fails; nothing is unloaded on failure.
-            var secondAssembly = System.Reflection.Assembly.LoadFrom(secondAssemblyPath);
+            System.Reflection.Assembly.LoadFrom(secondAssemblyPath);
         }
         catch (Exception ex)
         {
