@@ -4,6 +4,8 @@ using UserManagement;
 using System.Threading.Tasks;
 using Database_Handler;
 
+namespace CyteNor;
+
 public class AddUserViewModel : BaseViewModel, IRegisterAsViewModel
 {
     private User _user;
