@@ -132,7 +132,7 @@ internal sealed class DetailLineSelectionFilter : ISelectionFilter
         var categoryId = el.Category?.Id?.Value;
         // Both the lines category and the DetailCurve type are required, so model lines in the
         // same category are rejected.
-        return categoryId == -2000051 && el is DetailCurve;
+        return categoryId == (long)BuiltInCategory.OST_Lines && el is DetailCurve;
     }
 
     public bool AllowReference(Autodesk.Revit.DB.Reference reference, XYZ position)
@@ -204,7 +204,7 @@ public class PatternService : IPatternService, IRegisterAsService
             }
             else
             {
-                var endPointsTmp = new List<PatternPoint>
+                var endPoints = new List<PatternPoint>
                 {
                     new PatternPoint(ep0.X, ep0.Y, ep0.Z),
                     new PatternPoint(ep1.X, ep1.Y, ep1.Z)
@@ -212,7 +212,7 @@ public class PatternService : IPatternService, IRegisterAsService
 
                 // Ordering by X then Y makes Min the left end, so the angle lies in -90..90 degrees
                 // and only near-vertical lines come close to +-90.
-                var sorted = endPointsTmp.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
+                var sorted = endPoints.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
                 var seg = new PatternSegment(sorted[0], sorted[1]);
                 seg.Linestyle = ResolveLinestyle(lineStyleName);
                 segments.Add(seg);
@@ -432,21 +432,20 @@ public class PatternService : IPatternService, IRegisterAsService
             var pens = new List<PatternPen>();
             var shift = 0.0;
 
-            // Despite the names, seg holds the X origin and x holds the Y origin, both relative to
-            // the tile's min corner.
-            var seg = Math.Round(Math.Abs(segment.Min.X - boundary.Min.X), 9);
-            var x = Math.Round(Math.Abs(segment.Min.Y - boundary.Min.Y), 9);
+            // The line's origin, relative to the tile's min corner.
+            var originX = Math.Round(Math.Abs(segment.Min.X - boundary.Min.X), 9);
+            var originY = Math.Round(Math.Abs(segment.Min.Y - boundary.Min.Y), 9);
             var drawnPart = segment.DistanceBetweenPoints;
             var angleRad = segment.AngleRadians;
 
             if (segment.Linestyle == PatternLinestyle.DashDot)
             {
-                var dots = DivideLength(drawnPart, MinLengthModel);
-                for (int i = 0; i < dots.Count; i++)
+                var parts = DivideLength(drawnPart, MinLengthModel);
+                for (int i = 0; i < parts.Count; i++)
                 {
                     // Even indices are dashes and odd ones gaps, since pattern files use negative
                     // strokes for gaps.
-                    pens.Add(new PatternPen(i % 2 == 0 ? dots[i] : -dots[i]));
+                    pens.Add(new PatternPen(i % 2 == 0 ? parts[i] : -parts[i]));
                 }
             }
             else
@@ -512,8 +511,8 @@ public class PatternService : IPatternService, IRegisterAsService
             result.Add(new PatternLine(
                 angleRad,
                 segment.AngleDegrees,
-                seg,
-                x,
+                originX,
+                originY,
                 shift,
                 offset,
                 pens));
