@@ -199,10 +199,10 @@ public class AreaUnitsService : IAreaUnitsService, IRegisterAsService
             }
         }
 
-        // Spec: one Transaction inside one TransactionGroup.
-        using var wg = new TransactionGroup(doc, "VELDELIA: distribute area units");
+        // One Transaction inside one TransactionGroup.
+        using var transactionGroup = new TransactionGroup(doc, "VELDELIA: distribute area units");
         // The group is assimilated at the end, so undo shows one entry for the whole run.
-        wg.Start();
+        transactionGroup.Start();
         using (var tr = new Transaction(doc, "VELDELIA: write distributed areas"))
         {
 
@@ -227,7 +227,7 @@ public class AreaUnitsService : IAreaUnitsService, IRegisterAsService
             tr.Commit();
         }
 
-        wg.Assimilate();
+        transactionGroup.Assimilate();
         return result;
     }
 

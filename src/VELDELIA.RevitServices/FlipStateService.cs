@@ -12,19 +12,19 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
     public FlipStateResult FlipStates(Document doc, FlipStateSettings settings)
     {
         // Both occurrence lists are enumerated BEFORE each transaction.
-        var hingeSideFams = new List<BuiltInCategory>
+        var hingeSideCategories = new List<BuiltInCategory>
             { BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows };
-        var mirroredFams = new List<BuiltInCategory>
+        var mirroredCategories = new List<BuiltInCategory>
             { BuiltInCategory.OST_GenericModel, BuiltInCategory.OST_Casework };
 
         // Both lists are materialised before any transaction starts, so writes cannot change what
         // is iterated.
-        var hingeSideFis = Collect(doc, hingeSideFams);
-        var mirroredFis = Collect(doc, mirroredFams);
+        var hingeSideFis = Collect(doc, hingeSideCategories);
+        var mirroredFis = Collect(doc, mirroredCategories);
 
-        // Spec: one Transaction per section inside one TransactionGroup.
-        using var wg = new TransactionGroup(doc, "Flipstate");
-        wg.Start();
+        // One Transaction per section inside one TransactionGroup.
+        using var transactionGroup = new TransactionGroup(doc, "Flipstate");
+        transactionGroup.Start();
         using (var tr = new Transaction(doc, "Flipstate - Hinge Side"))
         {
 
@@ -42,7 +42,7 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
             tr.Commit();
         }
         // Assimilate merges the two sections into a single undo step.
-        wg.Assimilate();
+        transactionGroup.Assimilate();
 
         // Counts are instances collected, not instances actually written.
         return new FlipStateResult { HingeSideCount = hingeSideFis.Count, MirroredCount = mirroredFis.Count };
@@ -62,15 +62,15 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
         if (symbol is null) return;
         // The classification is read from the type, so all instances of a type share it; a missing
         // parameter or a null value skips the instance.
-        var paramName = symbol.LookupParameter(settings.OriginalParamName)?.AsString();
-        if (paramName is null) return;
+        var originalValue = symbol.LookupParameter(settings.OriginalParamName)?.AsString();
+        if (originalValue is null) return;
         // Not-applicable is checked first, so it wins even when it equals the left or right value.
-        if (paramName == settings.OriginalNotApplicableHinge)
+        if (originalValue == settings.OriginalNotApplicableHinge)
         {
             WriteInstance(fi, settings.InstanceParamName, settings.InstanceNotApplicableHinge);
             return;
         }
-        if (paramName != settings.OriginalLeft && paramName != settings.OriginalRight)
+        if (originalValue != settings.OriginalLeft && originalValue != settings.OriginalRight)
         {
             if (settings.OverwriteOnNoMatch)
                 WriteInstance(fi, settings.InstanceParamName, settings.NoMatchHinge);
@@ -78,7 +78,7 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
         }
         var mirrored = fi.Mirrored;
         string flip;
-        if (paramName == settings.OriginalLeft)
+        if (originalValue == settings.OriginalLeft)
             flip = mirrored ? settings.InstanceRight : settings.InstanceLeft;
         else
             flip = mirrored ? settings.InstanceLeft : settings.InstanceRight;
@@ -89,14 +89,14 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
     {
         var symbol = fi.Symbol;
         if (symbol is null) return;
-        var paramName = symbol.LookupParameter(settings.OriginalParamName)?.AsString();
-        if (paramName is null) return;
-        if (paramName == settings.OriginalNotApplicableMirror)
+        var originalValue = symbol.LookupParameter(settings.OriginalParamName)?.AsString();
+        if (originalValue is null) return;
+        if (originalValue == settings.OriginalNotApplicableMirror)
         {
             WriteInstance(fi, settings.InstanceParamName, settings.InstanceNotApplicableMirror);
             return;
         }
-        if (paramName != settings.OriginalMirrored && paramName != settings.OriginalNotMirrored)
+        if (originalValue != settings.OriginalMirrored && originalValue != settings.OriginalNotMirrored)
         {
             if (settings.OverwriteOnNoMatch)
                 WriteInstance(fi, settings.InstanceParamName, settings.NoMatchMirror);
@@ -104,7 +104,7 @@ public class FlipStateService : IFlipStateService, IRegisterAsService
         }
         var mirrored = fi.Mirrored;
         string flip;
-        if (paramName == settings.OriginalMirrored)
+        if (originalValue == settings.OriginalMirrored)
             flip = mirrored ? settings.InstanceNotMirrored : settings.InstanceMirrored;
         else
             flip = mirrored ? settings.InstanceMirrored : settings.InstanceNotMirrored;
