@@ -31,8 +31,8 @@ public static class SharedParameterHelper
             // name is skipped and the search goes on.
             if (bindings[definition] is not ElementBinding binding) continue;
 
-            foreach (var category1 in binding.Categories)
-                if (((Category)category1).Name == category.Name)
+            foreach (var boundCategory in binding.Categories)
+                if (((Category)boundCategory).Name == category.Name)
                     return true;
 
             // Reached only when the name matches but the category is missing: the category is
@@ -65,7 +65,7 @@ public static class SharedParameterHelper
     public static bool Create(
         Autodesk.Revit.UI.UIApplication uiApp,
         Document doc,
-        string param,
+        string paramName,
         IList<Category> categories,
         bool isType = false,
         ForgeTypeId? dataType = null)
@@ -86,7 +86,7 @@ public static class SharedParameterHelper
 
         // The group folds the definition and binding transactions into one undo step through
         // Assimilate; on failure it is disposed without assimilating.
-        using var transGroup = new TransactionGroup(doc, "Create shared parameter: " + param);
+        using var transGroup = new TransactionGroup(doc, "Create shared parameter: " + paramName);
         transGroup.Start();
         try
         {
@@ -95,28 +95,28 @@ public static class SharedParameterHelper
 
             var app = uiApp.Application;
 
-            DefinitionFile sfile;
+            DefinitionFile sharedParameterFile;
 
             using (var trans = new Transaction(doc, "Add shared parameter definition"))
             {
                 trans.Start();
                 // An existing definition with the same name in the group is reused, so calling
                 // this twice with one name never creates a duplicate definition.
-                sfile = app.OpenSharedParameterFile();
+                sharedParameterFile = app.OpenSharedParameterFile();
 
                 DefinitionGroup group = null;
-                foreach (DefinitionGroup g in sfile.Groups)
+                foreach (DefinitionGroup g in sharedParameterFile.Groups)
                     if (g.Name == DefinitionGroupName)
                     {
                         group = g;
                         break;
                     }
 
-                group ??= sfile.Groups.Create(DefinitionGroupName);
+                group ??= sharedParameterFile.Groups.Create(DefinitionGroupName);
 
                 Definition definition = null;
                 foreach (Definition d in group.Definitions)
-                    if (d.Name == param)
+                    if (d.Name == paramName)
                     {
                         definition = d;
                         break;
@@ -125,7 +125,7 @@ public static class SharedParameterHelper
                 if (definition == null)
                 {
                     // With no data type given, the parameter is created as text.
-                    var opt = new ExternalDefinitionCreationOptions(param, dataType ?? SpecTypeId.String.Text)
+                    var opt = new ExternalDefinitionCreationOptions(paramName, dataType ?? SpecTypeId.String.Text)
                     {
                         Visible = true
                     };
