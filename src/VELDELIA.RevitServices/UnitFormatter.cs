@@ -3,7 +3,6 @@ using Autodesk.Revit.DB;
 using VELDELIA.Infrastructure;
 using VELDELIA.Settings;
 using VELDELIARevitElement;
-using UtilFormatOptions = Autodesk.Revit.DB.FormatOptions;
 
 namespace VELDELIA.RevitServices
 {
@@ -38,7 +37,7 @@ namespace VELDELIA.RevitServices
                     return UnitFormatUtils.Format(doc.GetUnits(), spec, internalValue, true);
                 }
                 // The display unit overrides the document's unit for this call only.
-                var tweaked = new UtilFormatOptions(displayUnit);
+                var tweaked = new FormatOptions(displayUnit);
                 var opts = new FormatValueOptions();
                 opts.SetFormatOptions(tweaked);
                 return UnitFormatUtils.Format(doc.GetUnits(), spec, internalValue, true, opts);
@@ -63,7 +62,7 @@ namespace VELDELIA.RevitServices
                 // Revit parsing comes first because it understands unit suffixes such as "mm"; a bare
                 // number is read in the display unit, the one Format shows.
                 var parsing = new ValueParsingOptions();
-                parsing.SetFormatOptions(new UtilFormatOptions(ResolveDisplayUnit(doc, spec)));
+                parsing.SetFormatOptions(new FormatOptions(ResolveDisplayUnit(doc, spec)));
                 if (UnitFormatUtils.TryParse(doc.GetUnits(), spec, input, parsing, out var v))
                 {
                     internalValue = v;
@@ -96,7 +95,7 @@ namespace VELDELIA.RevitServices
             var svc = SettingsLocator.Current;
             // Settings are loaded without a document. If loading fails, the UserPreferences
             // constructor defaults stay in place.
-            try { svc?.Load((Document?)null, prefs); } catch { /* defaults already populated */ }
+            try { svc?.Load(null, prefs); } catch { /* defaults already populated */ }
             _prefsCache = prefs;
             return prefs;
         }
