@@ -100,8 +100,7 @@ namespace VELDELIA.RevitServices
             {
                 // A value that cannot be parsed or set rolls the transaction back, so the document
                 // is left unchanged.
-                var ok = ApplyValue(param, rawValue);
-                if (!ok)
+                if (!ApplyValue(param, rawValue))
                 {
                     tx.RollBack();
                     return false;
