@@ -377,8 +377,8 @@ namespace VELDELIA.RevitServices
         /// </summary>
         private static string SanitizeSheetName(string name)
         {
-            var c = (name ?? string.Empty).Replace(':','_').Replace('\\','_').Replace('/','_').Replace('?','_').Replace('*','_').Replace('[','_').Replace(']','_');
-            return c.Length <= 31 ? c : c.Substring(0, 31);
+            var sheetName = (name ?? string.Empty).Replace(':','_').Replace('\\','_').Replace('/','_').Replace('?','_').Replace('*','_').Replace('[','_').Replace(']','_');
+            return sheetName.Length <= 31 ? sheetName : sheetName.Substring(0, 31);
         }
 
         /// <summary>

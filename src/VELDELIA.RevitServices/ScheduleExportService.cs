@@ -300,11 +300,11 @@ public class ScheduleExportService : IScheduleExportService, IRegisterAsService
     private static string SanitizeSheetName(string name)
     {
         const string banned = ":\\/?*[]";
-        var sb = name ?? string.Empty;
-        foreach (char c in banned) sb = sb.Replace(c, '_');
+        var sheetName = name ?? string.Empty;
+        foreach (char c in banned) sheetName = sheetName.Replace(c, '_');
         // A 40-character name keeps only its first 31 characters. Distinct long names that share a
         // prefix can end up with the same sheet name.
-        return sb.Length <= 31 ? sb : sb.Substring(0, 31);
+        return sheetName.Length <= 31 ? sheetName : sheetName.Substring(0, 31);
     }
 }
 
