@@ -85,16 +85,16 @@ namespace VELDELIA.RevitServices
 
             // Per-view pass: export one view at a time with its own FileName token resolved. Using the Document.Export overload with
             // a resolved filename — Revit uses the filename verbatim in that overload — is what actually honours "{Name}".
-            foreach (var fv in printable)
+            foreach (var view in printable)
             {
                 try
                 {
                     // Two views whose names resolve to the same text get the same file name, so
                     // the later export writes to the earlier one's target.
-                    var resolvedName = ViewFilenameFormatter.Resolve(opts.NamingTemplate, fv, doc);
+                    var resolvedName = ViewFilenameFormatter.Resolve(opts.NamingTemplate, view, doc);
                     pdfOpts.Combine = true;                 // The API still wants Combine=true for per-FileName export
                     pdfOpts.FileName = resolvedName;        // Revit appends the extension itself
-                    doc.Export(runFolder, new List<ElementId> { new ElementId(fv.Id) }, pdfOpts);
+                    doc.Export(runFolder, new List<ElementId> { new ElementId(view.Id) }, pdfOpts);
                 }
                 catch
                 {
@@ -315,14 +315,14 @@ namespace VELDELIA.RevitServices
 
             // Longer view names claim their files first, so "Level 1" cannot take the file of
             // "Level 10" whatever order the folder lists its files in.
-            foreach (var fv in views.OrderByDescending(v => (v.Name ?? string.Empty).Length))
+            foreach (var view in views.OrderByDescending(v => (v.Name ?? string.Empty).Length))
             {
                 try
                 {
                     // Matching on the sanitised view name, with which Revit's name ends (" - Level 1"), so
                     // a name inside the project's or the view type's does not match; the first
                     // unclaimed hit wins.
-                    var sanitisedName = ViewFilenameFormatter.Resolve("{Name}", fv, doc);
+                    var sanitisedName = ViewFilenameFormatter.Resolve("{Name}", view, doc);
                     if (string.IsNullOrWhiteSpace(sanitisedName)) continue;
 
                     var source = newDwgs.FirstOrDefault(f =>
@@ -333,7 +333,7 @@ namespace VELDELIA.RevitServices
                     // The file is claimed before the rename is attempted, so a failed or skipped
                     // move still takes it out of the pool for later views.
                     claimed.Add(source);
-                    var target     = ViewFilenameFormatter.Resolve(template, fv, doc) + ".dwg";
+                    var target     = ViewFilenameFormatter.Resolve(template, view, doc) + ".dwg";
                     var targetPath = Path.Combine(runFolder, target);
 
                     if (string.Equals(source, targetPath, StringComparison.OrdinalIgnoreCase)) continue;
