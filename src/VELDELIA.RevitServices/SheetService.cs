@@ -221,12 +221,12 @@ namespace VELDELIA.RevitServices
 
             // The list's revision and dates are text parameters on Project Information, which publishing
             // steps and DeleteDrawingList removes with the list.
-            var projectInfo = new List<Category> { doc.Settings.Categories.get_Item(BuiltInCategory.OST_ProjectInformation) };
+            var projectInfoCategories = new List<Category> { doc.Settings.Categories.get_Item(BuiltInCategory.OST_ProjectInformation) };
             return SharedParameterHelper.Create(
                 uiApp, doc, listName, new List<Category> { sheetCategory },
                 false, SpecTypeId.Boolean.YesNo)
                 && new[] { DrawingListParameterNames.Revision(listName), DrawingListParameterNames.RevisionDate(listName), DrawingListParameterNames.DocumentDate(listName) }
-                    .All(name => SharedParameterHelper.Create(uiApp, doc, name, projectInfo));
+                    .All(name => SharedParameterHelper.Create(uiApp, doc, name, projectInfoCategories));
         }
 
         public bool DeleteDrawingList(Document doc, string listName)
@@ -315,8 +315,8 @@ namespace VELDELIA.RevitServices
         {
             // A "Papersize" text value on the sheet takes precedence; otherwise the first title
             // block placed on the sheet supplies its type name.
-            var withSize = sheet.LookupParameter("Papersize")?.AsString();
-            if (!string.IsNullOrWhiteSpace(withSize)) return withSize;
+            var paperSize = sheet.LookupParameter("Papersize")?.AsString();
+            if (!string.IsNullOrWhiteSpace(paperSize)) return paperSize;
 
             var titleBlock = new FilteredElementCollector(doc, sheet.Id)
                 .OfCategory(BuiltInCategory.OST_TitleBlocks)
@@ -329,8 +329,8 @@ namespace VELDELIA.RevitServices
         private static string ResolveScale(ViewSheet sheet)
         {
             // A "Drawing scale" text value wins over Revit's built-in sheet scale.
-            var named = sheet.LookupParameter("Drawing scale")?.AsString();
-            if (!string.IsNullOrWhiteSpace(named)) return named;
+            var drawingScale = sheet.LookupParameter("Drawing scale")?.AsString();
+            if (!string.IsNullOrWhiteSpace(drawingScale)) return drawingScale;
 
             return sheet.get_Parameter(BuiltInParameter.SHEET_SCALE)
                         ?.AsString() ?? string.Empty;
