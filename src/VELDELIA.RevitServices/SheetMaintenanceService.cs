@@ -174,12 +174,12 @@ public partial class SheetMaintenanceService : ISheetMaintenanceService, IRegist
             {
                 try
                 {
-                    var viewport = new FilteredElementCollector(doc, viewId)
+                    var tags = new FilteredElementCollector(doc, viewId)
                         .WherePasses(filter)
                         .WhereElementIsNotElementType()
                         .ToElements();
 
-                    foreach (var element in viewport)
+                    foreach (var element in tags)
                     {
                         // Only tags with local hosts are checked; tags of linked elements have no
                         // local ids and are kept.
@@ -276,15 +276,15 @@ public partial class SheetMaintenanceService : ISheetMaintenanceService, IRegist
 
     private static ResponsibilityContext? BuildResponsibilityContext(Document doc)
     {
-        var teamParam = doc.ProjectInformation?.LookupParameter("Project Team")?.AsString();
-        if (string.IsNullOrWhiteSpace(teamParam))
+        var teamValue = doc.ProjectInformation?.LookupParameter("Project Team")?.AsString();
+        if (string.IsNullOrWhiteSpace(teamValue))
         {
             return null;
         }
 
         // All whitespace is removed before splitting, so "A B, C" gives "AB" and "C"; empty
         // entries from ",," are dropped.
-        var team = _whitespaceRegex.Replace(teamParam, "")
+        var team = _whitespaceRegex.Replace(teamValue, "")
             .Split(',')
             .Where(s => s.Length > 0)
             .ToList();
@@ -418,11 +418,11 @@ public partial class SheetMaintenanceService : ISheetMaintenanceService, IRegist
         {
             // The scale number in the SHEET_SCALE text ("1 : 50" gives 50); if there is none the
             // sheet's text is kept as it is.
-            int.TryParse(_whitespaceRegex.Replace(initialScale, "").Replace("1:", ""), out var revitScaleParam);
-            scaleString = revitScaleParam > 0 ? $"1:{revitScaleParam}" : initialScale;
-            if (revitScaleParam > 0)
+            int.TryParse(_whitespaceRegex.Replace(initialScale, "").Replace("1:", ""), out var parsedScale);
+            scaleString = parsedScale > 0 ? $"1:{parsedScale}" : initialScale;
+            if (parsedScale > 0)
             {
-                revitScale = revitScaleParam;
+                revitScale = parsedScale;
             }
         }
 
