@@ -258,14 +258,14 @@ namespace VELDELIA.RevitServices
                                 if (titleblockInstance != null)
                                 {
                                     var bbTb = titleblockInstance.get_BoundingBox(newSheet);
-                                    double papcutX = (targetTitleblock.LookupParameter(TitleblockWidth).AsDouble()
+                                    double halfUsableWidth = (targetTitleblock.LookupParameter(TitleblockWidth).AsDouble()
                                                     - targetTitleblock.LookupParameter(PapercutVertical).AsDouble()) / 2;
-                                    double papcutY = targetTitleblock.LookupParameter(TitleblockHeight).AsDouble() / 2;
+                                    double halfHeight = targetTitleblock.LookupParameter(TitleblockHeight).AsDouble() / 2;
                                     // The centre is measured from the titleblock's top-right
                                     // corner, half the usable width to the left and half the
                                     // height down. This centres the view in the area left of the
                                     // papercut strip.
-                                    centerPoint = new XYZ(bbTb.Max.X - papcutX, bbTb.Max.Y - papcutY, 0);
+                                    centerPoint = new XYZ(bbTb.Max.X - halfUsableWidth, bbTb.Max.Y - halfHeight, 0);
                                 }
                             }
 
