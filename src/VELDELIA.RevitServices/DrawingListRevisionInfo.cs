@@ -8,13 +8,13 @@ public class DrawingListRevisionInfo
     /// <summary>List name, e.g. VELDELIA_draw or VELDELIA_PDF.</summary>
     public string ListName { get; set; } = string.Empty;
 
-    /// <summary>Project information parameter name for document date.</summary>
+    /// <summary>Document date, the value of the list's Project Information parameter.</summary>
     public string DocumentDate { get; set; } = string.Empty;
 
-    /// <summary>Project information parameter name for revision date.</summary>
+    /// <summary>Revision date, the value of the list's Project Information parameter.</summary>
     public string RevisionDate { get; set; } = string.Empty;
 
-    /// <summary>Project information parameter name for revision letter.</summary>
+    /// <summary>Revision letter, the value of the list's Project Information parameter.</summary>
     public string Revision { get; set; } = "0";
 }
 
